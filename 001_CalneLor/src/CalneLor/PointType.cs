@@ -1,0 +1,14 @@
+namespace CalneLor
+{
+    /// <summary>
+    /// Values are stored numerically, so the explicit numbers must stay fixed; 4 to 6 are unused.
+    /// </summary>
+    enum PointType
+    {
+
+        Registr = 1,
+        Order = 2,
+        CheckIn = 3,
+        Redeemed = 7
+    }
+}
