@@ -1310,3 +1310,14 @@ public class Suggestion_Trans : INotifyPropertyChanged
         }
     }
 }
+
+/// <summary>
+/// Line of a past order as PgPopOrderDetails lists it.
+/// </summary>
+public class Order_D_Rate
+{
+    public string ItemNameF { get; set; }
+    public string ItemNameL { get; set; }
+    public Decimal ItemPrice { get; set; }
+    public Int32 Qty { get; set; }
+}

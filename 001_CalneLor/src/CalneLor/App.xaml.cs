@@ -1,8 +1,6 @@
 using CalneLor.Helper;
 using CalneLor.Models;
 using CalneLor.Resources;
-using CalneLor.Services;
-using CalneLor.ViewModels;
 using CalneLor.Views;
 using System;
 using System.Drawing;

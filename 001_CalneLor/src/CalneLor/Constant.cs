@@ -1,7 +1,12 @@
 namespace CalneLor
 {
-    public static class Constant
+    public static class Constants
     {
+        /// <summary>
+        /// Base address of the restaurant's service (Service1.svc); the CALNELOR_SERVICE_URL
+        /// environment variable points it elsewhere.
+        /// </summary>
+        public static readonly string URL = System.Environment.GetEnvironmentVariable("CALNELOR_SERVICE_URL") ?? "https://ws.service.example/wsapp/Service1.svc";
 
         public const string MsgTitle = "Sample Bistro";
         public const string Add_Voucher_client = "api/Values/Add_Voucher_client";

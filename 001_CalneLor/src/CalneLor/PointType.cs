@@ -11,4 +11,13 @@ namespace CalneLor
         CheckIn = 3,
         Redeemed = 7
     }
+
+    /// <summary>
+    /// Loyalty record types that PointsPage reads, numbered as PointType.
+    /// </summary>
+    enum REWARD_TYPE
+    {
+        REWARD_PURCHASED = PointType.Order,
+        REWARD_REDEEM = PointType.Redeemed
+    }
 }

@@ -1,4 +1,3 @@
-using CalneLor.ServicesRef;
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;
@@ -11,7 +10,18 @@ namespace CalneLor
 {
     public class Utils
     {
-        public const string _WebApi = "https://api.example/ws/Service1.svc";
+        /// <summary>
+        /// Values of App.lang.
+        /// </summary>
+        public enum Lang { English = 1, Arabic = 2 }
+
+        /// <summary>
+        /// Loyalty record types that RedeemPage reads, numbered as PointType: Point for points
+        /// earned by orders, Adjustment for redemptions.
+        /// </summary>
+        public enum TypePoint { Point = PointType.Order, Adjustment = PointType.Redeemed }
+
+        public static readonly string _WebApi = Constants.URL;
 
         /// <summary>
         /// One shared client is used for every GetAsync and PostAsync call.

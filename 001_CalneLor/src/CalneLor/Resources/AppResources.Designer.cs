@@ -129,7 +129,7 @@ namespace CalneLor.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Hello.
+        ///   Looks up a localized string similar to Hello .
         /// </summary>
         internal static string Hello {
             get {
@@ -147,7 +147,7 @@ namespace CalneLor.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Items.
+        ///   Looks up a localized string similar to {0} Items.
         /// </summary>
         internal static string Items {
             get {
@@ -237,7 +237,7 @@ namespace CalneLor.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ID :.
+        ///   Looks up a localized string similar to ID : {0}.
         /// </summary>
         internal static string OrderIDFormat {
             get {

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using CalneLor.ServicesRef;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;

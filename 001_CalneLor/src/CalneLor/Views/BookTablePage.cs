@@ -45,7 +45,7 @@ namespace CalneLor.Views
                 base.OnAppearing();
                 // Branches are filtered by the current country and fetched again every time the
                 // page appears, replacing the picker items.
-                List<Views.Branch> br = await Utils.GetAsync<List<Views.Branch>>($"https://ws.example/booking/Service1.svc/Get_BranchByCountry/{ App._Country.CountryID}", "");
+                List<Branch> br = await Utils.GetAsync<List<Branch>>($"https://ws.example/booking/Service1.svc/Get_BranchByCountry/{ App._Country.CountryID}", "");
                 // Replacing ItemsSource can change the selection. The handler below then runs with
                 // a null item.
                 PkBranch.ItemsSource = br;
@@ -187,7 +187,7 @@ namespace CalneLor.Views
 
                     // With no selection br is null, and the resulting exception is swallowed, so
                     // the labels keep their previous text.
-                    var br = (PkBranch?.SelectedItem as Views.Branch);
+                    var br = (PkBranch?.SelectedItem as Branch);
 
                     lblLocationBranch.Text = App.lang == 1 ? br.BranchNameF : br.BranchNameL;
                     // "hh:mm tt" gives 12-hour time with a designator, for example "09:00 PM To
@@ -353,7 +353,7 @@ namespace CalneLor.Views
             try
             {
 
-                var br = (PkBranch?.SelectedItem as Views.Branch);
+                var br = (PkBranch?.SelectedItem as Branch);
 
                 lblLocationBranch.Text = App.lang == 1 ? br.BranchNameF : br.BranchNameL;
                 // This builds the same label text as the SelectedIndexChanged handler, using

@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using CalneLor.Data;
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;
@@ -8,6 +7,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
 
 namespace CalneLor.Views
 {

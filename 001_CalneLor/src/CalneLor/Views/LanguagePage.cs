@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using CalneLor.Resources;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
 
 namespace CalneLor.Views
 {

@@ -3,7 +3,6 @@ namespace CalneLor.Views
 	using Models;
 	using System;
 	using System.Collections.ObjectModel;
-	using System.Drawing.Text;
 	using System.Globalization;
 	using System.Threading.Tasks;
 	using Xamarin.Forms;
