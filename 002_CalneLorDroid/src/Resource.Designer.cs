@@ -2,12 +2,23 @@
 
 namespace CalneLor.Droid
 {
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource
 	{
 		static Resource()
 		{
 			Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+
+		public partial class Id
+		{
+			// aapt resource value: 0x7f0801da
+			public const int toolbar = 2131231194;
+		}
+
+		public partial class Layout
+		{
+			// aapt resource value: 0x7f0b0083
+			public const int Toolbar = 2131427459;
 		}
 	}
 }

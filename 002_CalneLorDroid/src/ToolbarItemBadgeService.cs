@@ -2,13 +2,12 @@ using Android.Graphics.Drawables;
 using Xamarin.Forms.Platform.Android;
 using Android.Content;
 using AndroidX.AppCompat.Widget;
-using Android.Text;
-using Android.Text.Style;
 using Android.Views;
 using Xamarin.Essentials;
 using System;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(CalneLor.Droid.ToolbarItemBadgeService))]
 namespace CalneLor.Droid
 {
     /// <summary>

@@ -85,10 +85,10 @@ namespace Android.OS
             }
         }
 
-        /// <summary>True when no message is running and none is due.</summary>
+        /// <summary>True when no message is running and none is due within 50 ms, as animation frames are.</summary>
         public bool IsIdle
         {
-            get { lock (queue) return !running && (queue.Count == 0 || queue[0].due > clock.ElapsedMilliseconds + offset); }
+            get { lock (queue) return !running && (queue.Count == 0 || queue[0].due > clock.ElapsedMilliseconds + offset + 50); }
         }
 
         /// <summary>

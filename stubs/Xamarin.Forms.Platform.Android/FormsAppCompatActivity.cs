@@ -77,10 +77,10 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        /// <summary>Puts the current page's toolbar items in the toolbar's menu when the page or its items change.</summary>
-        public void UpdateToolbar()
+        /// <summary>Puts the toolbar items of the page shown (the current one by default) in the toolbar's menu when the page or its items change.</summary>
+        public void UpdateToolbar(Page shown = null)
         {
-            var page = CurrentPage;
+            var page = shown ?? CurrentPage;
             Toolbar.Title = page?.Title;
             if (page == menuPage && page.ToolbarItems.SequenceEqual(menuItems)) return;
             menuPage = page;

@@ -281,7 +281,7 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
             if (from != null) ((IPageController)from).SendDisappearing();
             Platform.Attach(to, context);
             var activity = context as FormsAppCompatActivity;
-            activity?.UpdateToolbar();
+            activity?.UpdateToolbar(to);
             activity?.Transitions.Add($"{change} to {to.GetType().Name}, {(animated ? "animated" : "not animated")}");
             ((IPageController)to).SendAppearing();
             return Task.FromResult(true);

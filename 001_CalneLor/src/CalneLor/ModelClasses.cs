@@ -96,6 +96,7 @@ namespace CalneLor
         private string _Telephone1;
         private string _Telephone2;
         private string _Address1;
+        private string _Address2;
         private string _ImagePath;
         public event PropertyChangedEventHandler PropertyChanged;
         protected void OnPropertyChanged([CallerMemberName] string propertyName = "")
@@ -110,6 +111,7 @@ namespace CalneLor
         public string Telephone1 { get { return _Telephone1; } set { _Telephone1 = value; OnPropertyChanged(); } }
         public string Telephone2 { get { return _Telephone2; } set { _Telephone2 = value; OnPropertyChanged(); } }
         public string Address1 { get { return _Address1; } set { _Address1 = value; OnPropertyChanged(); } }
+        public string Address2 { get { return _Address2; } set { _Address2 = value; OnPropertyChanged(); } }
         public string ImagePath { get { return _ImagePath; } set { _ImagePath = value; OnPropertyChanged(); } }        
 
         /// <summary>

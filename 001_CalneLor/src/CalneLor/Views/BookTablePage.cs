@@ -45,7 +45,7 @@ namespace CalneLor.Views
                 base.OnAppearing();
                 // Branches are filtered by the current country and fetched again every time the
                 // page appears, replacing the picker items.
-                List<Branch> br = await Utils.GetAsync<List<Branch>>($"https://ws.example/booking/Service1.svc/Get_BranchByCountry/{ App._Country.CountryID}", "");
+                List<Branch> br = await Utils.GetAsync<List<Branch>>($"{Constants.URL}/Get_BranchByCountry/{ App._Country.CountryID}", "");
                 // Replacing ItemsSource can change the selection. The handler below then runs with
                 // a null item.
                 PkBranch.ItemsSource = br;
@@ -319,7 +319,7 @@ namespace CalneLor.Views
 
                 // The returned id is discarded. If the post throws, control jumps to the catch, so
                 // neither confirmation is shown and the page stays open.
-                await Utils.PostAsync<long>("https://ws.example/booking/Service1.svc/ADD_Booking_Info", Book, "", "");
+                await Utils.PostAsync<long>(Constants.URL + "/ADD_Booking_Info", Book, "", "");
 
 
                 await DisplayAlert("Cedar Grill House"

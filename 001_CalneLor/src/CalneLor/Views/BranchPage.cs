@@ -123,7 +123,7 @@ namespace CalneLor.Views
 				// throws.
 				using (var dialog = UserDialogs.Instance.Loading("", null, null, true, null))
 				{
-					var o										= await Utils.GetAsync<List<Branch>>(string.Format("https://ws.branches.example/service/Service1.svc/Get_BranchByCountry/{0}", App._Country.CountryID), "");
+					var o										= await Utils.GetAsync<List<Branch>>(string.Format(Constants.URL + "/Get_BranchByCountry/{0}", App._Country.CountryID), "");
 					lstVBranch.ItemsSource						= o;
 				}
 			}

@@ -35,7 +35,7 @@ namespace CalneLor.Views
                 IsBusy = true;
 
 
-                _LstCategory = await Utils.GetAsync<ObservableCollection<Item_Category>>(string.Format("https://api.service.example/wsamman/Service1.svc/Get_Item_Category/{0}", App._Country.CountryID), "");
+                _LstCategory = await Utils.GetAsync<ObservableCollection<Item_Category>>(string.Format(Constants.URL + "/Get_Item_Category/{0}", App._Country.CountryID), "");
 
                 lstVCategory.ItemsSource = _LstCategory;
 
@@ -53,7 +53,7 @@ namespace CalneLor.Views
                     r.ClientID = App._Client.ClientID;
                     r.FcmTokens = FCMToken;
                     r.DevicePlatform = Device_Platform;
-                    await Utils.PostAsync<long>("https://api.service.example/wsamman/Service1.svc/Update_FCMToken", r, "", "");
+                    await Utils.PostAsync<long>(Constants.URL + "/Update_FCMToken", r, "", "");
                 }
             }
             catch (Exception)

@@ -65,10 +65,10 @@ namespace CalneLor.Views
                 IsBusy = true;
                 using (UserDialogs.Instance.Loading(""))
                 {
-                    var rs5 = await Utils.GetAsync<List<Voucher_info>>("https://api.foodorders.example/ws/Service1.svc/Get_Voucher_infoByClient/" + App._Client.ClientID.ToString());
+                    var rs5 = await Utils.GetAsync<List<Voucher_info>>(Constants.URL + "/Get_Voucher_infoByClient/" + App._Client.ClientID.ToString());
                     pkVoucher.ItemsSource = rs5;
 
-                    var rs = await Utils.GetAsync<List<Client_Address>>("https://api.foodorders.example/ws/Service1.svc/Get_Client_Address/" + App._Client.ClientID.ToString());
+                    var rs = await Utils.GetAsync<List<Client_Address>>(Constants.URL + "/Get_Client_Address/" + App._Client.ClientID.ToString());
                     // With exactly one saved address, it is used even if not marked default.
                     // Otherwise the first address flagged IsDefault is used. If none is flagged,
                     // or the list is empty, _Client_Address stays as it was, and when that is null
@@ -96,7 +96,7 @@ namespace CalneLor.Views
                     else
                         lblAddressName.Text = App.lang == 1 ? "Select or add address" : "اختر او اضف عنوان";
 
-                    var rs4 = await Utils.GetAsync<List<Branch>>("https://api.foodorders.example/ws/Service1.svc/Get_BranchByCountry/" + App._Country.CountryID);
+                    var rs4 = await Utils.GetAsync<List<Branch>>(Constants.URL + "/Get_BranchByCountry/" + App._Country.CountryID);
                     pkBranch.ItemsSource = rs4;
 
                     // Totals are recalculated once the address is known, because the delivery fee
@@ -649,7 +649,7 @@ namespace CalneLor.Views
                     return;
                 }
                 // The code is escaped because it becomes a URL path segment.
-                var rs = await Utils.GetAsync<List<PromoCode_info>>("https://api.foodorders.example/ws/Service1.svc/Get_PromoCode_info/" + Uri.EscapeDataString(txtpromoCode.Text) + "/" + App._Client.ClientID);
+                var rs = await Utils.GetAsync<List<PromoCode_info>>(Constants.URL + "/Get_PromoCode_info/" + Uri.EscapeDataString(txtpromoCode.Text) + "/" + App._Client.ClientID);
                 if (rs.Count == 0)
                 {
                     await DisplayAlert(" ", App.lang == 1 ? "Wrong promo code" : "الرمز الترويجي غير صحيح", "OK");
@@ -773,7 +773,7 @@ namespace CalneLor.Views
                     Utils.OderH.OrderType = OrderType;
                     Utils.OderH.StatusID = 1;
 
-                    var rs6 = await Utils.GetAsync<List<BranchOpenHour>>("https://api.foodorders.example/ws/Service1.svc/Get_BranchOpenHour/" + Utils.OderH.BranchID);
+                    var rs6 = await Utils.GetAsync<List<BranchOpenHour>>(Constants.URL + "/Get_BranchOpenHour/" + Utils.OderH.BranchID);
                     // Only the first opening-hours row is checked. With no rows, the order is not
                     // restricted by time.
                     if (rs6.Count > 0)
@@ -799,7 +799,7 @@ namespace CalneLor.Views
 
                     // Rush-hour rows only produce an informational alert; the order still
                     // proceeds.
-                    var rs7 = await Utils.GetAsync<List<RushHour>>("https://api.foodorders.example/ws/Service1.svc/Get_RushHour");
+                    var rs7 = await Utils.GetAsync<List<RushHour>>(Constants.URL + "/Get_RushHour");
                     if (rs7.Count > 0)
                     {
                         await DisplayAlert("Olive Grove Kitchen", App.lang == 1 ? rs7[0].DescriptionF : rs7[0].DescriptionL, "OK");
@@ -823,7 +823,7 @@ namespace CalneLor.Views
                         orderPost.OderHObj = Utils.OderH;
                         orderPost.OderDObj = Utils.OderDObj;
                         orderPost.OderDAObj = Utils.OderDAObj;
-                        await Utils.PostAsync<long>("https://api.foodorders.example/ws/Service1.svc/Add_ClientOrder", orderPost);
+                        await Utils.PostAsync<long>(Constants.URL + "/Add_ClientOrder", orderPost);
                         // The cart and header are cleared only after the post returns. If the post
                         // throws, the catch below shows the error and the cart stays intact for a
                         // retry.
@@ -862,7 +862,7 @@ namespace CalneLor.Views
                         apiPayment.ClientName = App._Client.ClientNameL;
                         apiPayment.Short_CountryName = App._Country.Short_CountryName;
                         apiPayment.SymbolF = App._Country.SymbolF;
-                        var r = await Utils.PostAsync<ApiPaymentRequest>($"https://api.foodorders.example/ws/Service1.svc/OpenPayment", apiPayment);
+                        var r = await Utils.PostAsync<ApiPaymentRequest>($"{Constants.URL}/OpenPayment", apiPayment);
                         // The payment identifiers come from the OpenPayment response and are
                         // copied onto the request object handed to CreditCardPage.
                         apiPayment.paymentIDRes = r.paymentIDRes;

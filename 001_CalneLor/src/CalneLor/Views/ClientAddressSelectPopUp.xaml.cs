@@ -21,7 +21,7 @@ namespace CalneLor.Views
         {
             try
             {
-                var address_data = await Utils.GetAsync<List<Client_Address>>(string.Format("https://orders.example/ws/Service1.svc/Get_Client_Address/{0}", App._Client.ClientID.ToString()), "");
+                var address_data = await Utils.GetAsync<List<Client_Address>>(string.Format(Constants.URL + "/Get_Client_Address/{0}", App._Client.ClientID.ToString()), "");
                 this.lstVAddress.ItemsSource = address_data;
                 
             }

@@ -15,7 +15,7 @@ namespace CalneLor.Views
             InitializeComponent();
             _paymentResponse = paymentResponse;
 
-            string strUrl = "https://ws.diner.example/ApiPay/Payment?Payment=" + paymentResponse.paymentIDRes +  ";" + paymentResponse.ClientName + ";" + Convert.ToString(paymentResponse.Amount.ToString("0.00"));
+            string strUrl = new Uri(new Uri(Constants.URL), "/ApiPay/Payment?Payment=").AbsoluteUri + paymentResponse.paymentIDRes +  ";" + paymentResponse.ClientName + ";" + Convert.ToString(paymentResponse.Amount.ToString("0.00"));
 
             WebVCard.Source = new UrlWebViewSource { Url = strUrl };
         }
@@ -34,14 +34,14 @@ namespace CalneLor.Views
                     WebVCard.IsVisible = false;
                     WebVCard.Navigating -= WebVCard_Navigating;
 
-                    int CheckStatus = await Utils.GetAsync<int>(string.Format(@"https://ws.diner.example/ws/Service1.svc/CheckPayment/{0}/{1}", _paymentResponse.paymentIDRes, _paymentResponse.ClientID));
+                    int CheckStatus = await Utils.GetAsync<int>(string.Format(Constants.URL + "/CheckPayment/{0}/{1}", _paymentResponse.paymentIDRes, _paymentResponse.ClientID));
                     if (CheckStatus == 1)
                     {
                         Utils.OderH.PaymentID = _paymentResponse.PaymentID;
                         Order_Post posting = new Order_Post();
                         posting.OderHObj = Utils.OderH; posting.OderDObj = Utils.OderDObj; posting.OderDAObj = Utils.OderDAObj;
 
-                        long orderID = await Utils.PostAsync<long>(@"https://ws.diner.example/ws/Service1.svc/Add_ClientOrder", posting);
+                        long orderID = await Utils.PostAsync<long>(Constants.URL + "/Add_ClientOrder", posting);
                         Utils.OderDObj.Clear(); Utils.OderDAObj.Clear(); Utils.OderH = new Order_H();
                         await Navigation.PushAsync(new CheckOutCompletePage());
                     }

@@ -129,7 +129,7 @@ namespace CalneLor.Views
                 using (Acr.UserDialogs.UserDialogs.Instance.Loading())
                 {
                     Complaint_Trans feedBack = new Complaint_Trans() { ClientID = App._Client.ClientID, ComplaintTitle = txtTitle.Text, ComplaintDesc = txtDescription.Text, OrderID = 0, Image = _Image };
-                    await Utils.PostAsync<long>("https://ws.diner.example/ws/Service1.svc/ADD_Complaint_Trans", feedBack);
+                    await Utils.PostAsync<long>(Constants.URL + "/ADD_Complaint_Trans", feedBack);
                 }
                 await DisplayAlert("", App.lang == 1 ? "Thank you for your feedback" : "شكرا لك لتقديم ملاحظاتك", "OK");
                 MessagingCenter.Send<ContentPage>(this, "LoadHome");

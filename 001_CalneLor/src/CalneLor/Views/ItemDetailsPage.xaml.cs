@@ -45,7 +45,7 @@ namespace CalneLor.Views
                 using (UserDialogs.Instance.Loading())
                 {
                     // An empty lstH hides the add-on frame entirely.
-                    _ObjClass = await Utils.GetAsync<Class_Properties>(string.Format("https://api.restaurant.example/Service1.svc/Get_Class_Properties/{0}", _obj.ClassID), "");
+                    _ObjClass = await Utils.GetAsync<Class_Properties>(string.Format(Constants.URL + "/Get_Class_Properties/{0}", _obj.ClassID), "");
                     // Cleared before rebuilding so a second load does not leave stale groups that
                     // would be counted twice in the price and in the cart.
                     _ObjClassH.Clear();

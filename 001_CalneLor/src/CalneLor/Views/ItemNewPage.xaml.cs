@@ -46,7 +46,7 @@ namespace CalneLor.Views
             {
                 using (UserDialogs.Instance.Loading())
                 {
-                    _LstItems = await Utils.GetAsync<ObservableCollection<Item_Info>>(string.Format("https://ws.example/wsservice/Service1.svc/Get_Item_Info"), "");
+                    _LstItems = await Utils.GetAsync<ObservableCollection<Item_Info>>(string.Format(Constants.URL + "/Get_Item_Info"), "");
                     if (_ItemID != 0)
                     {
                         Item_Info i = _LstItems.Where(t => t.ItemID == _ItemID).FirstOrDefault();

@@ -117,12 +117,12 @@ namespace CalneLor.Views
             try
             {
                 IsBusy = true;
-                _LstCategory = await Utils.GetAsync<ObservableCollection<Item_Category>>($"https://api.restaurant.example/Service1.svc/Get_Item_Category/{App._Country.CountryID}");
-                var LstPromtion = await Utils.GetAsync<ObservableCollection<Promotion_Banner>>($"https://api.restaurant.example/Service1.svc/Get_Promotion_Banner/{App._Country.CountryID}");
+                _LstCategory = await Utils.GetAsync<ObservableCollection<Item_Category>>($"{Constants.URL}/Get_Item_Category/{App._Country.CountryID}");
+                var LstPromtion = await Utils.GetAsync<ObservableCollection<Promotion_Banner>>($"{Constants.URL}/Get_Promotion_Banner/{App._Country.CountryID}");
                 this.lstVBanner.ItemsSource = LstPromtion;
                 // Counter must match the banner count so the timer knows where to wrap.
                 Counter = LstPromtion.Count();
-                var lstRecommended = await Utils.GetAsync<ObservableCollection<Item_Info>>($"https://api.restaurant.example/Service1.svc/Get_Recommended_Item/{App._Country.CountryID}");
+                var lstRecommended = await Utils.GetAsync<ObservableCollection<Item_Info>>($"{Constants.URL}/Get_Recommended_Item/{App._Country.CountryID}");
                 lstVv.ItemsSource = _LstCategory;
                 lstRec.ItemsSource = lstRecommended;
                 await lstVBanner.TranslateTo(0, 0, 1000, Easing.SinInOut);
@@ -139,7 +139,7 @@ namespace CalneLor.Views
                     Obj.ClientID = App._Client.ClientID;
                     Obj.FcmTokens = FCMToken;
                     Obj.DevicePlatform = Device_Platform;
-                    await Utils.PostAsync<long>("https://api.restaurant.example/Service1.svc/Update_FCMToken", Obj);
+                    await Utils.PostAsync<long>(Constants.URL + "/Update_FCMToken", Obj);
                 }
 
 
@@ -177,7 +177,7 @@ namespace CalneLor.Views
             {
                 if (App._Client != null)
                 {
-                    lstTrackOrder = await Utils.GetAsync<ObservableCollection<My_Order_H>>($"https://api.restaurant.example/Service1.svc/Get_OrderTracking/{App._Client.ClientID}");
+                    lstTrackOrder = await Utils.GetAsync<ObservableCollection<My_Order_H>>($"{Constants.URL}/Get_OrderTracking/{App._Client.ClientID}");
                     // The track-order shortcut is shown only when the client has at least one
                     // tracked order. For guests it keeps its XAML default of hidden.
                     frTrackOrder.IsVisible = lstTrackOrder.Count > 0;

@@ -13,6 +13,7 @@ using System.Globalization;
 
 namespace CalneLor.Views
 {
+    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class NewLoginPage : ContentPage
     {
         /// <summary>

@@ -32,7 +32,7 @@ namespace CalneLor.Views
                 if (App._Client != null)
                 {
                     var OrderList = await Utils.GetAsync<System.Collections.ObjectModel.ObservableCollection<My_Order_H>>
-                        ($"https://ws.orders.example/orders/Service1.svc/Get_Order_ClientID/{App._Client.ClientID}", "");
+                        ($"{Constants.URL}/Get_Order_ClientID/{App._Client.ClientID}", "");
 
                     lstVMyOrder.ItemsSource = OrderList;
                 }

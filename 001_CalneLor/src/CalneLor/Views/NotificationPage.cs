@@ -38,7 +38,7 @@ namespace CalneLor.Views
 
                 // Promotions are read into Branch items, and the template binds to their
                 // BranchNameF/BranchNameL fields.
-                var lstBranch = await Utils.GetAsync<List<Branch>>(string.Format("https://ws.example/wsrest/Service1.svc/Get_Promo"), "");
+                var lstBranch = await Utils.GetAsync<List<Branch>>(string.Format(Constants.URL + "/Get_Promo"), "");
                 lstVCategory.ItemsSource = lstBranch;
             }
             catch (Exception x)

@@ -34,7 +34,7 @@ namespace CalneLor.Views
                 {
                     // Areas are fetched again on every appearance for the current CountryID, so a
                     // country change is picked up.
-                    lstAddress = await Utils.GetAsync<ObservableCollection<Address_Info>>(string.Format("https://ws.example/wsrest/Service1.svc/Get_All_Address_Info/{0}", App._Country.CountryID), "");
+                    lstAddress = await Utils.GetAsync<ObservableCollection<Address_Info>>(string.Format(Constants.URL + "/Get_All_Address_Info/{0}", App._Country.CountryID), "");
                     lstVAddress.ItemsSource = lstAddress;
                 }
                 catch (Exception x)

@@ -29,7 +29,7 @@ namespace CalneLor.Views
 				// totals throw.
 				using (UserDialogs.Instance.Loading())
 				{
-					List<Client_Point> ls = await Utils.GetAsync<List<Client_Point>>(string.Format("https://ws.example/Service1.svc/Get_Client_Point/{0}", App._Client.ClientID));
+					List<Client_Point> ls = await Utils.GetAsync<List<Client_Point>>(string.Format(Constants.URL + "/Get_Client_Point/{0}", App._Client.ClientID));
 
 					// The list shows every record except redemptions. It is bound to a lazy query,
 					// so the filter runs again each time the view enumerates it.

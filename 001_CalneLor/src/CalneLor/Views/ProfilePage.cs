@@ -80,7 +80,7 @@ namespace CalneLor.Views
 					using (Acr.UserDialogs.UserDialogs.Instance.Loading(null, null, null))
 					{
 						var v = await Utils.GetAsync<int>(
-									string.Format("https://ws.itaccloud.com/wsamman/Service1.svc/Delete_ClientAccount/{0}", App._Client.ClientID), "");
+									string.Format(Constants.URL + "/Delete_ClientAccount/{0}", App._Client.ClientID), "");
 						// The stored client info is removed and the client cleared before going
 						// back to the splash screen.
 						Application.Current.Properties.Remove("ClientInfo");
@@ -147,7 +147,7 @@ namespace CalneLor.Views
 
 			try
 			{
-				var countries = await Utils.GetAsync<ObservableCollection<Country>>(string.Format("https://ws.itaccloud.com/wsamman/Service1.svc/Get_Country"), "");
+				var countries = await Utils.GetAsync<ObservableCollection<Country>>(string.Format(Constants.URL + "/Get_Country"), "");
 				pkCountry.ItemsSource = countries;
 				// The stored country is preselected by ID; if it is missing from the returned
 				// list, no country is selected and saving asks for one.
@@ -251,7 +251,7 @@ namespace CalneLor.Views
 				cl.CountryID = (pkCountry.SelectedItem as Country).CountryID;
 				// A result of -1 is treated as a refused update; the local client and country are
 				// left unchanged in that case.
-				var res = await Utils.PostAsync<int>("https://ws.itaccloud.com/wsamman/Service1.svc/Update_Client_Info", cl, "", "");
+				var res = await Utils.PostAsync<int>(Constants.URL + "/Update_Client_Info", cl, "", "");
 				if (res == -1)
 				{
 					await DisplayAlert("DALTENOR", (App.lang == 1) ? "not completed" : "لم تتم العملية", "OK");

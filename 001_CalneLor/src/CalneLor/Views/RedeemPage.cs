@@ -35,7 +35,7 @@ namespace CalneLor.Views
             {
                 using (UserDialogs.Instance.Loading())
                 {
-                    var _Client_Point = await Utils.GetAsync<List<Client_Point>>($"https://ws.restaurant.example/Service1.svc/Get_Client_Point/{App._Client.ClientID}", "");
+                    var _Client_Point = await Utils.GetAsync<List<Client_Point>>($"{Constants.URL}/Get_Client_Point/{App._Client.ClientID}", "");
 
                     decimal _Adjustment = _Client_Point.Where(r => r.PointTypeID == ((int)Utils.TypePoint.Adjustment).ToString()).Sum(r => r.Points);
                     decimal ExPoint = _Client_Point.Where(r => r.ExpiryDate < DateTime.Now  && r.PointTypeID != ((int)Utils.TypePoint.Adjustment).ToString()).Sum(r => r.Points);
@@ -51,7 +51,7 @@ namespace CalneLor.Views
 
                     string strPoint = "";
 
-                    var _Voucher_info = await Utils.GetAsync<List<Voucher_info>>("https://ws.restaurant.example/Service1.svc/Get_Voucher_info", "");
+                    var _Voucher_info = await Utils.GetAsync<List<Voucher_info>>(Constants.URL + "/Get_Voucher_info", "");
                     // Vouchers are checked from most to least expensive. The first one the balance
                     // covers wins and ends the loop. Otherwise each pass overwrites the message,
                     // so it ends up naming the cheapest voucher. With vouchers of 1000 and 500 and
@@ -200,7 +200,7 @@ namespace CalneLor.Views
                             PointAmount = selectedVoucher.PointAmount,
                             VoucherID = selectedVoucher.VoucherID,
                         };
-                        var stProductJson = await Utils.PostAsync<long>("https://ws.restaurant.example/Service1.svc/Add_Voucher_client", _Voucher_client, "", "");
+                        var stProductJson = await Utils.PostAsync<long>(Constants.URL + "/Add_Voucher_client", _Voucher_client, "", "");
                         // After the redemption post completes, the page closes and returns to the
                         // previous one.
                         await Navigation.PopAsync();

@@ -38,7 +38,7 @@ namespace CalneLor.Views
             try
             {
                 IsBusy = true;
-                _LstCountry = await Utils.GetAsync<ObservableCollection<Country>>(string.Format("https://ws.service.example/wsapp/Service1.svc/Get_Country"));
+                _LstCountry = await Utils.GetAsync<ObservableCollection<Country>>(string.Format(Constants.URL + "/Get_Country"));
                 pkCountry.ItemsSource = _LstCountry;
                 for (var i = 0; i < _LstCountry.Count; i++)
                 {
@@ -232,7 +232,7 @@ namespace CalneLor.Views
                     obj.CountryID = (pkCountry.SelectedItem as Country).CountryID;
                     // The service returns the new client id, which is copied onto the object
                     // before it is cached and saved.
-                    var _IntClientID = await Utils.PostAsync<int>("https://ws.service.example/wsapp/Service1.svc/ADD_Client_Info", obj);
+                    var _IntClientID = await Utils.PostAsync<int>(Constants.URL + "/ADD_Client_Info", obj);
                     obj.ClientID = _IntClientID;
                     App._Client = obj;
                     var serializedObject = JsonConvert.SerializeObject(obj, Utils._serializerSettings);

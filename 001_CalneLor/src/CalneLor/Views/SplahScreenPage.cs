@@ -50,7 +50,7 @@ namespace CalneLor.Views
                     if (Preferences.ContainsKey("CountryID"))
                     {
                         int ID = Preferences.Get("CountryID", 0);
-                        var _Country = await Utils.GetAsync<ObservableCollection<Country>>(string.Format("https://ws.service.example/wsapp/Service1.svc/Get_Country"));
+                        var _Country = await Utils.GetAsync<ObservableCollection<Country>>(string.Format(Constants.URL + "/Get_Country"));
 
                         // If the stored id is no longer in the list, the first country is used. An
                         // empty list leaves App._Country null.
@@ -60,7 +60,7 @@ namespace CalneLor.Views
                     }
                     else
                     {
-                        var _Country = await Utils.GetAsync<ObservableCollection<Country>>(string.Format("https://ws.service.example/wsapp/Service1.svc/Get_Country"));
+                        var _Country = await Utils.GetAsync<ObservableCollection<Country>>(string.Format(Constants.URL + "/Get_Country"));
                         App._Country = _Country.FirstOrDefault();
                         // On first run the first country is saved as the default, so later
                         // launches take the lookup branch.

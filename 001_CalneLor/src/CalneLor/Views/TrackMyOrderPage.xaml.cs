@@ -47,7 +47,7 @@ namespace CalneLor.Views
                 // other context still gets underlined but the stage rows are left as they were.
                 if (grdStatus.BindingContext is My_Order_H objOrderHead)
                 {
-                    var lstStatus = await Utils.GetAsync<ObservableCollection<Order_StatusTracking>>($"https://ws.orders.example/ws/Service1.svc/Get_OrderTracking_Status/{objOrderHead.OrderID}", "");
+                    var lstStatus = await Utils.GetAsync<ObservableCollection<Order_StatusTracking>>($"{Constants.URL}/Get_OrderTracking_Status/{objOrderHead.OrderID}", "");
 
                     var objSStatus1 = lstStatus.Where(t => t.StatusID == 1).FirstOrDefault();
                     // If the service returns no entry for a stage, that row keeps the text from

@@ -224,7 +224,7 @@ namespace CalneLor.Views
                         };
                         // The returned value is not checked. The success message is shown whenever
                         // the call does not throw.
-                        int r = await Utils.PostAsync<int>("https://ws.service.example/wsapp/Service1.svc/Add_Client_Verification", newPINRequest, "", "");
+                        int r = await Utils.PostAsync<int>(Constants.URL + "/Add_Client_Verification", newPINRequest, "", "");
                     }
                     await DisplayAlert(" ", App.lang == 1 ? "Verification code sent to your mobile" : "تم اعادة ارسال رمز التفعيل الى هاتفك", "OK");
                 }
@@ -294,12 +294,12 @@ namespace CalneLor.Views
                             VerficationCode = Convert.ToInt32(txtPINDigit1.Text)
                         };
 
-                        int r = await Utils.PostAsync<int>("https://ws.service.example/wsapp/Service1.svc/Update_Client_Verification", requestPin, "", "");
+                        int r = await Utils.PostAsync<int>(Constants.URL + "/Update_Client_Verification", requestPin, "", "");
                         if (r == 1)
                         {
                             // A null profile for this phone means a new customer, so registration
                             // starts instead.
-                            Client_Info c = await Utils.GetAsync<Client_Info>(string.Format("https://ws.service.example/wsapp/Service1.svc/Get_Client_Info/{0}/{1}", App._phone, 0)
+                            Client_Info c = await Utils.GetAsync<Client_Info>(string.Format(Constants.URL + "/Get_Client_Info/{0}/{1}", App._phone, 0)
                                                          , "");
                             if (c == null)
                             {
