@@ -138,12 +138,13 @@ namespace CalneLor.Device
                 switch (verb)
                 {
                     case "screen": break;
-                    case "tap": case "check": Act(what, Tap); break;
+                    case "tap": Act(what, Tap); break;
+                    case "check": Act(what, Check); break;
                     case "type": Act(what, e => Type(e, value ?? "")); break;
                     case "pick": Act(what, e => Pick(e, value ?? "")); break;
                     case "scroll": Act(what, e => Scroll(e, value)); break;
                     case "back": Back(); break;
-                    case "menu": OnMain(() => { var flyout = (FlyoutPage)activity.FormsApplication.MainPage; flyout.IsPresented = !flyout.IsPresented; }); break;
+                    case "menu": Menu(); break;
                     case "answer": Answer(rest); break;
                     case "follow": Act(rest, Follow, web: true); break;
                     case "wait":
@@ -228,6 +229,15 @@ namespace CalneLor.Device
             throw new NotSupportedException("that does nothing when tapped");
         }
 
+        /// <summary>Checks a check box, radio button or switch, or the one beside the text pointed at.</summary>
+        void Check(object target)
+        {
+            var box = target is CheckBox || target is RadioButton || target is Switch ? target
+                : ((target as Element)?.Parent as Layout<View>)?.Children.FirstOrDefault(c => c is CheckBox || c is RadioButton || c is Switch);
+            if (box == null) throw new NotSupportedException("there is no check box, radio button or switch there");
+            Tap(box);
+        }
+
         void Focus(VisualElement element)
         {
             if (focused != null && focused != element) ((IVisualElementController)focused).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
@@ -267,6 +277,23 @@ namespace CalneLor.Device
         {
             if (!(target is CarouselView carousel)) throw new NotSupportedException("that is not a carousel");
             carousel.Position = position == null ? carousel.Position + 1 : int.Parse(position, CultureInfo.InvariantCulture) - 1;
+        }
+
+        /// <summary>Opens the flyout menu, or closes it when it is open, once the app shows one.</summary>
+        void Menu()
+        {
+            var clock = Stopwatch.StartNew();
+            while (!OnMain(() =>
+            {
+                if (!(activity.FormsApplication.MainPage is FlyoutPage flyout) || activity.ModalStack.Count > 0) return false;
+                flyout.IsPresented = !flyout.IsPresented;
+                return true;
+            }))
+            {
+                if (clock.Elapsed.TotalSeconds > 10) throw new Exception("this screen has no menu");
+                Thread.Sleep(100);
+                WaitIdle();
+            }
         }
 
         void Back()

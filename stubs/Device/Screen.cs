@@ -83,11 +83,10 @@ namespace CalneLor.Device
                     if (NavigationPage.GetHasNavigationBar(current))
                     {
                         var toolbar = activity.Toolbar;
-                        var items = current.ToolbarItems.Select((item, i) => $"[{ToolbarText(item, toolbar, i)}]");
-                        var menu = navigation.Parent is FlyoutPage && navigation.RootPage == current ? "= " : navigation.StackDepth > 1 ? "< " : "";
-                        lines.Add(new Line(current, $"{menu}{current.Title} {string.Join(" ", items)}".TrimEnd(), depth));
+                        var menu = navigation.Parent is FlyoutPage && navigation.RootPage == current ? "= " : navigation.StackDepth > 1 && NavigationPage.GetHasBackButton(current) ? "< " : "";
+                        if ((menu + current.Title).Trim().Length > 0) lines.Add(new Line(current, $"{menu}{current.Title}".Trim(), depth));
                         for (var i = 0; i < current.ToolbarItems.Count; i++)
-                            lines.Add(new Line(current.ToolbarItems[i], $"  toolbar item {ToolbarText(current.ToolbarItems[i], toolbar, i)}", depth));
+                            lines.Add(new Line(current.ToolbarItems[i], $"  toolbar [{ToolbarText(current.ToolbarItems[i], toolbar, i)}]", depth));
                     }
                     DrawPage(activity, current, lines, frames, depth);
                     break;
@@ -107,6 +106,10 @@ namespace CalneLor.Device
             var badge = canvas.Drawn.FirstOrDefault(d => d.StartsWith("text "));
             return badge == null ? name : $"{name} badge {badge.Split('"')[1]}";
         }
+
+        /// <summary>A text field: what is typed in it, then its placeholder.</summary>
+        static string Field(string text, string placeholder) =>
+            $"{(string.IsNullOrEmpty(text) ? "" : $"\"{text}\" ")}{(string.IsNullOrEmpty(placeholder) ? "" : $"({placeholder})")}".TrimEnd();
 
         static void Add(List<Line> lines, object target, string text, int depth, double opacity) =>
             lines.Add(new Line(target, $"{text}{(Selected(target) ? " (selected)" : "")}{(opacity < 1 ? $" ({opacity * 100:0}% opacity)" : "")}", depth));
@@ -135,13 +138,13 @@ namespace CalneLor.Device
                     Add(lines, imageButton, $"[icon {(imageButton.Source as FileImageSource)?.File}]", depth, opacity);
                     return;
                 case Entry entry:
-                    Add(lines, entry, $"entry {(string.IsNullOrEmpty(entry.Text) ? $"({entry.Placeholder})" : $"\"{entry.Text}\"")}{(entry.IsFocused ? " (focused)" : "")}", depth, opacity);
+                    Add(lines, entry, $"entry {Field(entry.Text, entry.Placeholder)}{(entry.IsFocused ? " (focused)" : "")}", depth, opacity);
                     return;
                 case Editor editor:
-                    Add(lines, editor, $"text box {(string.IsNullOrEmpty(editor.Text) ? $"({editor.Placeholder})" : $"\"{editor.Text}\"")}", depth, opacity);
+                    Add(lines, editor, $"text box {Field(editor.Text, editor.Placeholder)}", depth, opacity);
                     return;
                 case SearchBar search:
-                    Add(lines, search, $"search {(string.IsNullOrEmpty(search.Text) ? $"({search.Placeholder})" : $"\"{search.Text}\"")}", depth, opacity);
+                    Add(lines, search, $"search {Field(search.Text, search.Placeholder)}", depth, opacity);
                     return;
                 case Picker picker:
                     var options = picker.Items.Count > 12 ? string.Join(" | ", picker.Items.Take(4)) + $" | ... | {picker.Items.Last()} ({picker.Items.Count})" : string.Join(" | ", picker.Items);

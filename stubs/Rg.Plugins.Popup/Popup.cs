@@ -52,6 +52,9 @@ namespace Rg.Plugins.Popup.Pages
     public class PopupPage : ContentPage
     {
         public Animations.MoveAnimation Animation { get; set; }
+
+        /// <summary>A popup does not keep the back button: it closes.</summary>
+        protected override bool OnBackButtonPressed() => false;
     }
 }
 
