@@ -201,9 +201,9 @@ namespace CalneLor.Views
                             VoucherID = selectedVoucher.VoucherID,
                         };
                         var stProductJson = await Utils.PostAsync<long>(Constants.URL + "/Add_Voucher_client", _Voucher_client, "", "");
-                        // After the redemption post completes, the page closes and returns to the
-                        // previous one.
-                        await Navigation.PopAsync();
+                        // After the redemption post completes, the page closes and returns home,
+                        // as its back button does (it is the root of its navigation page).
+                        MessagingCenter.Send(this as ContentPage, "LoadHome");
                     }
                 }
             }
