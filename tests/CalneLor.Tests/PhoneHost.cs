@@ -65,6 +65,10 @@ namespace CalneLor.Tests
             return type.GetMethods().First(m => m.Name == "OnMain" && m.IsGenericMethod).MakeGenericMethod(typeof(object)).Invoke(phone, new object[] { read });
         }
 
+        /// <summary>Runs code on the phone's main thread, as the app's own code runs; build the app's objects from Context.</summary>
+        public object OnMain(Func<object> code) =>
+            type.GetMethods().First(m => m.Name == "OnMain" && m.IsGenericMethod).MakeGenericMethod(typeof(object)).Invoke(phone, new object[] { code });
+
         public void Dispose() => Call("Stop");
 
         sealed class ProcessContext : AssemblyLoadContext
