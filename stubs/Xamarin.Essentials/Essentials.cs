@@ -111,12 +111,12 @@ namespace Xamarin.Essentials
 
     public static class Map
     {
-        /// <summary>Directions open the navigation app; anything else shows the place on the map.</summary>
+        /// <summary>Opens the map app at the place, with directions there when a way of travel is asked for.</summary>
         public static Task OpenAsync(Location location, MapLaunchOptions options)
         {
             var at = string.Format(CultureInfo.InvariantCulture, "{0},{1}", location.Latitude, location.Longitude);
-            var mode = options.NavigationMode == NavigationMode.Driving ? "d" : options.NavigationMode == NavigationMode.Walking ? "w" : null;
-            return Platform.Start(Intent.ActionView, mode == null ? $"geo:{at}?q={at}" : $"google.navigation:q={at}&mode={mode}");
+            var mode = options.NavigationMode == NavigationMode.Driving ? "&mode=d" : options.NavigationMode == NavigationMode.Walking ? "&mode=w" : "";
+            return Platform.Start(Intent.ActionView, $"geo:{at}?q={at}{mode}");
         }
     }
 

@@ -34,7 +34,7 @@ namespace CalneLor.Tests
             var screen = phone.WaitFor("\"Amman, Sweifieh, Wakalat Street\"");
             Assert.Contains("\"Abdoun Branch\"", screen);
             Assert.Contains("\"Amman, Abdoun, Cairo Street\"", screen);
-            Assert.Contains(Opened + "VIEW google.navigation:q=31.944,35.883&mode=d", phone.Do("tap ic_branchnav.png"));
+            Assert.Contains(Opened + "VIEW geo:31.944,35.883?q=31.944,35.883&mode=d", phone.Do("tap ic_branchnav.png"));
             phone.Do("back");
             phone.Do("menu");
             foreach (var (link, opened) in new[] { ("ic_call.png", "DIAL tel:96260000000"), ("ic_instagram.png", "VIEW https://www.instagram.com/examplerestaurant/"),
