@@ -1,8 +1,8 @@
 // The stand-in phone's screen (no screen here): writes what the phone shows as text lines, each
 // numbered so that a command can point at it: status bar, toolbar with its badges, the page's
-// texts, entries, buttons, pickers, check boxes and radio buttons, rows of lists and carousels made
-// from their templates, web view address and links, popups on top, alerts, loading indicator and
-// the other app the phone opened.
+// texts, entries, buttons, images that take a tap, pickers, check boxes and radio buttons, rows of
+// lists and carousels made from their templates, web view address and links, popups on top, alerts,
+// loading indicator and the other app the phone opened.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -198,6 +198,7 @@ namespace CalneLor.Device
                     return;
                 case Image image:
                     if (image.Source is UriImageSource picture) Add(lines, image, $"picture {picture.Uri.Segments.Last()}", depth, opacity);
+                    else if (image.GestureRecognizers.Count > 0) Add(lines, image, $"[image {(image.Source as FileImageSource)?.File}]", depth, opacity);
                     return;
                 case IndicatorView _:
                     return;
