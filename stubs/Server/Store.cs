@@ -87,7 +87,7 @@ public class State
 public sealed class Store
 {
     public static readonly JsonSerializerSettings Json = new() { DateFormatHandling = DateFormatHandling.MicrosoftDateFormat };
-    internal static readonly List<Store> Open = new();
+    public static readonly List<Store> Open = new();
     readonly object gate = new();
     readonly string? statePath;
     readonly State state;
