@@ -14,10 +14,10 @@ namespace CalneLor.Tests
         public void HomeRegistersThePushTokenOfASignedInClientWithTheService()
         {
             using var phone = service.SignedIn(out var clientId);
-            System.Threading.SpinWait.SpinUntil(() => Store.Open[0].Read(s => s.Tokens.Any(t => t.ClientID == clientId)), 10000);
+            System.Threading.SpinWait.SpinUntil(() => ServiceState.Of(s => s.Tokens.Any(t => t.ClientID == clientId)), 10000);
             var token = SignInTests.Stored(phone, "Fcmtocken");
             Assert.False(string.IsNullOrEmpty(token));
-            var held = Store.Open[0].Read(s => s.Tokens.Where(t => t.ClientID == clientId).ToList());
+            var held = ServiceState.Of(s => s.Tokens.Where(t => t.ClientID == clientId).ToList());
             Assert.Equal(token, Assert.Single(held).FcmTokens);
         }
     }

@@ -1,6 +1,4 @@
 using System;
-using System.Collections.Generic;
-using System.Reflection;
 using CalneLor.Server;
 
 namespace CalneLor.Tests
@@ -10,8 +8,7 @@ namespace CalneLor.Tests
     {
         public static T Of<T>(Func<State, T> f)
         {
-            var stores = (List<Store>)typeof(Store).GetField("Open", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            lock (stores) return stores[^1].Write(f);
+            lock (Store.Open) return Store.Open[^1].Write(f);
         }
     }
 }

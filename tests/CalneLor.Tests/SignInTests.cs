@@ -65,7 +65,7 @@ namespace CalneLor.Tests
         public void ResendStaysDisabledUntilTheCountdownReachesZeroThenTextsANewCode()
         {
             var mobile = Service.NewMobile();
-            int Texted() => CalneLor.Server.Store.Open[0].Read(s => s.Verifications.FindAll(v => v.Mobile == mobile).Count);
+            int Texted() => ServiceState.Of(s => s.Verifications.FindAll(v => v.Mobile == mobile).Count);
             using var phone = new PhoneHost();
             AskForCode(phone, mobile);
             phone.Advance(TimeSpan.FromSeconds(100));
