@@ -166,7 +166,7 @@ namespace CalneLor.Views
                                         int inx = Utils.OderDObj.IndexOf(det);
                                         // Extras whose OrderDID matches the dish are dropped from
                                         // OderDAObj together with the dish itself.
-                                        foreach (var item in Utils.OderDAObj)
+                                        foreach (var item in Utils.OderDAObj.ToList())
                                         {
                                             if (item.OrderDID == det.OrderDID)
                                                 Utils.OderDAObj.Remove(item);
