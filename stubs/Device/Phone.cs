@@ -198,6 +198,7 @@ namespace CalneLor.Device
 
         void Tap(object target)
         {
+            if (target is CarouselView carousel) target = (Platform.GetRenderer(carousel) as ItemsViewRenderer)?.Rows.ElementAtOrDefault(carousel.Position) ?? target;
             switch (target)
             {
                 case Button button: if (button.IsEnabled) ((IButtonController)button).SendClicked(); return;
@@ -233,7 +234,7 @@ namespace CalneLor.Device
         void Check(object target)
         {
             var box = target is CheckBox || target is RadioButton || target is Switch ? target
-                : ((target as Element)?.Parent as Layout<View>)?.Children.FirstOrDefault(c => c is CheckBox || c is RadioButton || c is Switch);
+                : ((target as Element)?.Parent as Layout<View>)?.Children.FirstOrDefault(c => c.IsVisible && (c is CheckBox || c is RadioButton || c is Switch));
             if (box == null) throw new NotSupportedException("there is no check box, radio button or switch there");
             Tap(box);
         }
