@@ -82,7 +82,7 @@ namespace CalneLor.Tests
         }
 
         [Fact]
-        public void PickupNeedsABranchAndIsRefusedOutsideOpeningHoursThatCrossMidnight()
+        public void PickupNeedsABranchIsRefusedOutsideHoursThatCrossMidnightAndTellsOfARushHour()
         {
             using var phone = service.SignedIn(out var client);
             Order(phone, "Lemon Mint");
@@ -100,7 +100,11 @@ namespace CalneLor.Tests
                 phone.Do("answer OK");
             }
             phone.Do("pick time=01:00");
-            Assert.Contains("Order Success", phone.Do("tap Place Order"));
+            var rushHours = CalneLor.Server.Store.Open[^1].Data.RushHours;
+            rushHours.Add(new CalneLor.Server.RushHour("ضغط", "Busy hour: your order may take longer"));
+            try { Assert.Contains("ALERT Olive Grove Kitchen: Busy hour: your order may take longer [OK]", phone.Do("tap Place Order")); }
+            finally { rushHours.Clear(); }
+            Assert.Contains("Order Success", phone.Do("answer OK"));
             var order = Orders(client).Single();
             Assert.Equal(2, (int)order["OrderType"]);
             Assert.Equal(1.5m, (decimal)order["OrderAmount"]);
