@@ -171,7 +171,6 @@ namespace CalneLor.Device
             var clock = Stopwatch.StartNew();
             while (true)
             {
-                WaitIdle();
                 var lines = Lines();
                 if (!web && OnMain(() => activity.Dialogs.Count) > 0) throw new Exception("an alert is open; answer it first");
                 Exception unsuited = null;
@@ -183,6 +182,7 @@ namespace CalneLor.Device
                 if (unsuited != null) throw unsuited;
                 if (clock.Elapsed.TotalSeconds > 10) throw new Exception($"nothing on screen matches \"{what}\"");
                 Thread.Sleep(100);
+                WaitIdle();
             }
         }
 

@@ -12,7 +12,7 @@ namespace CalneLor.Tests
         public SignInTests(Service service) { this.service = service; }
 
         /// <summary>From the login page: types the number and asks for a code, which opens the verification page.</summary>
-        public static void AskForCode(PhoneHost phone, string mobile)
+        internal static void AskForCode(PhoneHost phone, string mobile)
         {
             phone.WaitFor("\"Jordan\" (selected)");
             phone.Do("type XXXXXXXXX=" + mobile);
@@ -21,7 +21,7 @@ namespace CalneLor.Tests
         }
 
         /// <summary>Signs in from the login page with the code the service texted.</summary>
-        public static void SignIn(PhoneHost phone, Service service, string mobile)
+        internal static void SignIn(PhoneHost phone, Service service, string mobile)
         {
             AskForCode(phone, mobile);
             phone.Do("type -   -   -   -   -=" + service.CodeFor(mobile));
@@ -29,7 +29,7 @@ namespace CalneLor.Tests
         }
 
         /// <summary>A value the app keeps in Application.Properties (or in Preferences: preferences.json), null when absent.</summary>
-        public static string Stored(PhoneHost phone, string key, string file = "PropertyStore.forms") =>
+        internal static string Stored(PhoneHost phone, string key, string file = "PropertyStore.forms") =>
             (string)JObject.Parse(File.ReadAllText(Path.Combine(phone.Storage, file)))[key];
 
         [Fact]
