@@ -172,7 +172,8 @@ namespace CalneLor.Device
             while (true)
             {
                 var lines = Lines();
-                if (!web && OnMain(() => activity.Dialogs.Count) > 0) throw new Exception("an alert is open; answer it first");
+                if (!web && lines.FirstOrDefault(l => l.Target is AlertArguments || l.Target is ActionSheetArguments) is Line open)
+                    throw new Exception($"an alert is open ({open.Text}); answer it first");
                 Exception unsuited = null;
                 foreach (var target in Find(lines, what, web))
                 {

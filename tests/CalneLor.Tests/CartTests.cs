@@ -45,7 +45,7 @@ namespace CalneLor.Tests
         public void CartStepperChangesLineAndTotalDeleteTakesTheOptionsAlongAndAGuestCheckoutSignsIn()
         {
             using var phone = new PhoneHost();
-            phone.WaitFor("[Next]");
+            phone.WaitFor("\"Jordan\" (selected)");
             phone.Do("tap Skip");
             phone.WaitFor("Hello Guest");
             phone.Do("tap Margherita Pizza");

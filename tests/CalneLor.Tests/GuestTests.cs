@@ -15,7 +15,7 @@ namespace CalneLor.Tests
             var mobile = Service.NewMobile();
             service.Post<long>("ADD_Client_Info", new { ClientNameF = "Sami", ClientNameL = "Sami", Phone = mobile, Mail = mobile + "@example.com", BirthDate = new DateTime(1990, 1, 2), CountryID = 1, IsActive = true });
             using var phone = new PhoneHost();
-            phone.WaitFor("\"Skip\"");
+            phone.WaitFor("\"Jordan\" (selected)");
             phone.Do("tap Skip");
             phone.WaitFor("Hello Guest");
             phone.Do("menu");

@@ -13,7 +13,7 @@ namespace CalneLor.Tests
         {
             using (var guest = new PhoneHost())
             {
-                guest.WaitFor("[Next]");
+                guest.WaitFor("\"Jordan\" (selected)");
                 guest.Do("tap Skip");
                 guest.WaitFor("Hello Guest");
             }

@@ -25,7 +25,7 @@ namespace CalneLor.Tests
         public void BranchesOpenTheMapAndTheLoginAndMenuLinksOpenTheirApps()
         {
             using var phone = new PhoneHost();
-            phone.WaitFor("View terms");
+            phone.WaitFor("\"Jordan\" (selected)");
             Assert.Contains(Opened + "VIEW https://portal.example/TermsAndCondition.html", phone.Do("tap View terms"));
             phone.Do("back");
             phone.Do("tap Skip");

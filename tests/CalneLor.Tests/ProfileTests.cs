@@ -44,7 +44,7 @@ namespace CalneLor.Tests
             phone.Do("tap My Profile");
             Assert.Contains("[Yes] [No]", phone.Do("tap Delete My Account"));
             phone.Do("answer Yes");
-            phone.WaitFor("[Next]");
+            phone.WaitFor("\"Jordan\" (selected)");
             Assert.Null(SignInTests.Stored(phone, "ClientInfo"));
             Assert.Equal(JTokenType.Null, service.Get<JToken>($"Get_Client_Info/{mobile}/0").Type);
         }
