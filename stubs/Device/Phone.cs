@@ -6,9 +6,13 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Switch = Xamarin.Forms.Switch;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Android.App;
 using Android.OS;
 using Rg.Plugins.Popup.Services;
@@ -24,6 +28,7 @@ namespace CalneLor.Device
         Looper looper;
         FormsAppCompatActivity activity;
         int seenIntents;
+        bool stopped;
         VisualElement focused;
 
         public const string Commands = "tap <what> | type <what>=<text> | pick <what>=<choice or date or time> | check <what> | scroll <carousel>[=<position>] | back | menu | answer <button> | follow <link> | wait <seconds or text> | screen | quit";
@@ -31,7 +36,6 @@ namespace CalneLor.Device
         /// <summary>Starts the app's launcher activity, as the phone does when its icon is tapped.</summary>
         public static Phone Start()
         {
-            DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
             var phone = new Phone();
             lock (Android.Content.Context.StartedIntents) phone.seenIntents = Android.Content.Context.StartedIntents.Count;
             var ready = new ManualResetEventSlim();
@@ -44,6 +48,7 @@ namespace CalneLor.Device
             }) { IsBackground = true, Name = "main" };
             thread.Start();
             ready.Wait();
+            DiagnosticListener.AllListeners.Subscribe(new HttpWatch(phone));
             var launcher = Assembly.Load("CalneLor.Droid").GetTypes().First(t => t.GetCustomAttribute<Android.App.ActivityAttribute>()?.MainLauncher == true);
             phone.OnMain(() => phone.activity = (FormsAppCompatActivity)Android.App.Activity.Launch(launcher));
             phone.WaitIdle();
@@ -53,7 +58,11 @@ namespace CalneLor.Device
         public FormsAppCompatActivity Activity => activity;
 
         /// <summary>Ends the app's process: its main thread stops.</summary>
-        public void Stop() => looper.Quit();
+        public void Stop()
+        {
+            stopped = true;
+            looper.Quit();
+        }
 
         /// <summary>Runs code on the main thread and hands back its result.</summary>
         public T OnMain<T>(Func<T> code)
@@ -338,14 +347,59 @@ namespace CalneLor.Device
         /// <summary>Counts the app's web requests under way, so the phone can wait for their answers.</summary>
         sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
         {
+            readonly Phone phone;
+            public HttpWatch(Phone phone) { this.phone = phone; }
             public void OnNext(DiagnosticListener listener) { if (listener.Name == "HttpHandlerDiagnosticListener") listener.Subscribe(this); }
             public void OnNext(KeyValuePair<string, object> e)
             {
+                if (phone.stopped) return;
                 if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref requests);
-                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref requests);
+                else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                {
+                    if (e.Value.GetType().GetProperty("Response")?.GetValue(e.Value) is HttpResponseMessage response && response.Content != null)
+                        response.Content = new Arriving(response.Content, phone.looper);
+                    Interlocked.Decrement(ref requests);
+                }
             }
             public void OnCompleted() { }
             public void OnError(Exception error) { }
+        }
+
+        /// <summary>
+        /// An answer's body, there only once the main thread has ended the message it was running when
+        /// the answer came: over a real network an answer never arrives while the code that asked still runs.
+        /// </summary>
+        sealed class Arriving : HttpContent
+        {
+            readonly HttpContent body;
+            readonly Looper looper;
+
+            public Arriving(HttpContent body, Looper looper)
+            {
+                this.body = body;
+                this.looper = looper;
+                foreach (var header in body.Headers) Headers.TryAddWithoutValidation(header.Key, header.Value);
+            }
+
+            protected override async Task SerializeToStreamAsync(Stream stream, TransportContext context)
+            {
+                var arrived = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                new Handler(looper).Post(() => arrived.SetResult(true));
+                await Task.WhenAny(arrived.Task, Task.Delay(1000));
+                await body.CopyToAsync(stream);
+            }
+
+            protected override bool TryComputeLength(out long length)
+            {
+                length = 0;
+                return false;
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing) body.Dispose();
+                base.Dispose(disposing);
+            }
         }
     }
 }
