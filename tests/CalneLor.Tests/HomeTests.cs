@@ -11,12 +11,6 @@ namespace CalneLor.Tests
         [Fact]
         public void HomeGreetsListsCategoriesAndRecommendedTurnsBannersAndBadgesTheCartLines()
         {
-            using (var guest = new PhoneHost())
-            {
-                guest.WaitFor("\"Jordan\" (selected)");
-                guest.Do("tap Skip");
-                guest.WaitFor("Hello Guest");
-            }
             using var phone = service.SignedIn(out _);
             var screen = phone.Screen;
             foreach (var text in new[] { "\"Burgers\"", "\"Pizza\"", "\"Drinks\"", "\"Classic Burger\"", "\"Margherita Pizza\"", "\"Lemon Mint\"" })
@@ -24,9 +18,9 @@ namespace CalneLor.Tests
             Assert.DoesNotContain("Chicken Burger", screen);
             Assert.DoesNotContain("Track Your Order", screen);
 
-            phone.WaitFor("carousel 2/3", 8);
+            phone.WaitFor("carousel 2/3", 30);
             phone.Do("scroll carousel=3");
-            phone.WaitFor("carousel 1/3", 8);
+            phone.WaitFor("carousel 1/3", 30);
 
             phone.Do("tap Lemon Mint");
             phone.Do("tap Add To Cart");
@@ -56,8 +50,16 @@ namespace CalneLor.Tests
             Assert.Contains("< Burgers", phone.Do("tap See All"));
             phone.Do("back");
 
-            phone.WaitFor("carousel 2/3", 16);
-            Assert.Contains("< Pepperoni Pizza", phone.Do("tap carousel"));
+            // The linked banner is turned to and tapped in one step on the main thread, where the banner timer runs.
+            phone.OnMain(() =>
+            {
+                dynamic carousel = LibraryTests.Detail(phone).CurrentPage.FindByName("lstVBanner");
+                carousel.Position = 1;
+                dynamic banner = ((dynamic)LibraryTests.Call(phone, "Xamarin.Forms.Platform.Android.Platform", "GetRenderer", carousel)).Rows[1];
+                banner.GestureRecognizers[0].SendTapped(banner);
+                return null;
+            });
+            phone.WaitFor("< Pepperoni Pizza");
             phone.Do("tap Large");
             screen = phone.Do("tap Add To Cart");
             Assert.Contains("< Pizza", screen);

@@ -16,10 +16,10 @@ namespace CalneLor.Tests
         static dynamic New(PhoneHost phone, string type, params object[] args) =>
             Activator.CreateInstance(phone.Context.Assemblies.Select(a => a.GetType(type)).First(t => t != null), args);
 
-        static object Call(PhoneHost phone, string type, string method, params object[] args) =>
+        internal static object Call(PhoneHost phone, string type, string method, params object[] args) =>
             phone.Context.Assemblies.Select(a => a.GetType(type)).First(t => t != null).GetMethod(method).Invoke(null, args);
 
-        static dynamic Detail(PhoneHost phone) => ((dynamic)Call(phone, "Xamarin.Forms.Application", "get_Current")).MainPage.Detail;
+        internal static dynamic Detail(PhoneHost phone) => ((dynamic)Call(phone, "Xamarin.Forms.Application", "get_Current")).MainPage.Detail;
 
         [Fact]
         public void TheStepperKeepsItsQuantityBothWaysAndTheCheckoutShowsItsIFrames()

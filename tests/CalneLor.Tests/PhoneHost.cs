@@ -44,9 +44,6 @@ namespace CalneLor.Tests
             return screen;
         }
 
-        /// <summary>Carries out a typed command and hands back whatever the phone answers.</summary>
-        public string Try(string command) => (string)Call("Do", command);
-
         public string Screen => (string)Call("Screen");
 
         public string WaitFor(string text, double seconds = 15)
@@ -61,8 +58,7 @@ namespace CalneLor.Tests
         public object Read(string typeName, string property)
         {
             var target = Context.Assemblies.Select(a => a.GetType(typeName)).First(t => t != null);
-            Func<object> read = () => target.GetProperty(property, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            return type.GetMethods().First(m => m.Name == "OnMain" && m.IsGenericMethod).MakeGenericMethod(typeof(object)).Invoke(phone, new object[] { read });
+            return OnMain(() => target.GetProperty(property, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
         }
 
         /// <summary>Runs code on the phone's main thread, as the app's own code runs; build the app's objects from Context.</summary>
