@@ -185,9 +185,9 @@ namespace CalneLor.Views
                 try
                 {
 
-                    // With no selection br is null, and the resulting exception is swallowed, so
-                    // the labels keep their previous text.
+                    // With no selection (the list was replaced) the labels are cleared.
                     var br = (PkBranch?.SelectedItem as Branch);
+                    if (br == null) { lblLocationBranch.Text = lblOpenTime.Text = ""; return; }
 
                     lblLocationBranch.Text = App.lang == 1 ? br.BranchNameF : br.BranchNameL;
                     // "hh:mm tt" gives 12-hour time with a designator, for example "09:00 PM To
@@ -290,14 +290,15 @@ namespace CalneLor.Views
                 var BR = (PkBranch.SelectedItem as Branch);
 
                 var Book = new Booking_Info();
-                // The check uses only the time of day, so the picked date never affects it.
                 // Bookings are accepted from opening time up to 30 minutes before closing, with
-                // the end excluded. For a branch open 12:00 to 23:00, 22:29 is accepted, while
-                // 22:30 and 11:59 are refused. BookingDate is set first, but nothing is sent when
-                // the check fails.
+                // the end excluded, and never in the past. For a branch open 12:00 to 23:00, 22:29
+                // is accepted, while 22:30 and 11:59 are refused; a branch closing after midnight,
+                // 18:00 to 02:00, takes 18:00 to 01:29. BookingDate is set first, but nothing is
+                // sent when the check fails.
                 Book.BookingDate = DatePicker.Date.Date.Add(TimePicker.Time);
+                TimeSpan open = BR.FromOpenHour.TimeOfDay, last = BR.ToOpenHour.AddMinutes(-30).TimeOfDay;
                 // Outside opening hours?
-                if (!(TimePicker.Time >= BR.FromOpenHour.TimeOfDay && TimePicker.Time < BR.ToOpenHour.AddMinutes(-30).TimeOfDay))
+                if (!(open <= last ? TimePicker.Time >= open && TimePicker.Time < last : TimePicker.Time >= open || TimePicker.Time < last) || Book.BookingDate < DateTime.Now)
                 {
                     await DisplayAlert("Cedar Grill House"
                                       , App.lang == 1 ? "Enter Valid date and time" : "ادخل تاريخ ووقت صحيحين"
