@@ -39,6 +39,13 @@ namespace CalneLor.Tests
             dynamic line = ((IList)phone.Read("CalneLor.Utils", "OderDObj"))[0];
             Assert.Equal("well done", (string)line.Note);
             Assert.Equal(2, ((ICollection)phone.Read("CalneLor.Utils", "OderDAObj")).Count);
+
+            phone.Do("tap Pepperoni Pizza");
+            Assert.Contains("\"2 Items\"", phone.WaitFor("\"Onion\""));
+            phone.Do("tap Regular");
+            Assert.Contains("\"14.50  JOD\"", phone.Do("tap Add To Cart"));
+            var lines = (IList)phone.Read("CalneLor.Utils", "OderDObj");
+            Assert.Equal((1, 2, 1), (lines.Count, (int)((dynamic)lines[0]).Qty, ((ICollection)phone.Read("CalneLor.Utils", "OderDAObj")).Count));
         }
 
         [Fact]

@@ -111,12 +111,11 @@ namespace CalneLor.Views
                 };
                 lblAdditionalName.SetBinding(Label.TextProperty, "AdditionalName");
 
-                // The extras line is hidden when its bound text is empty or whitespace. This
-                // handler never sets IsVisible back to true.
+                // The extras line is hidden when its bound text is empty or whitespace, and shown
+                // again when a reused row gets a dish with extras.
                 lblAdditionalName.BindingContextChanged += (s, e) =>
                 {
-                    if (string.IsNullOrWhiteSpace(lblAdditionalName.Text))
-                        lblAdditionalName.IsVisible = false;
+                    lblAdditionalName.IsVisible = !string.IsNullOrWhiteSpace(lblAdditionalName.Text);
                 };
 
                 var stepper = new CalneLor.Control.Stepper { HorizontalOptions = LayoutOptions.StartAndExpand };

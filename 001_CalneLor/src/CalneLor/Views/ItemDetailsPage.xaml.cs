@@ -280,8 +280,8 @@ namespace CalneLor.Views
         }
 
         /// <summary>
-        /// Checks that every mandatory group has a radio selection, then adds a new Order_D line
-        /// and one Order_D_Additional per checked option to the shared cart lists, and closes the
+        /// Checks that every mandatory group has a radio selection, then puts an Order_D line
+        /// and one Order_D_Additional per checked option in the shared cart lists, and closes the
         /// page.
         /// </summary>
         private async void AddToCart_Tapped(object sender, EventArgs e)
@@ -366,7 +366,17 @@ namespace CalneLor.Views
                     obj.AdditionalName = additionalD;
                     // A blank or whitespace-only note is stored as an empty string.
                     obj.Note = string.IsNullOrWhiteSpace(txtNotes.Text) ? "" : txtNotes.Text;
-                    Utils.OderDObj.Add(obj);
+                    // An item already in the cart (the page started from its quantity) has its
+                    // line and that line's options replaced, in place; any other item is added.
+                    var old = Utils.OderDObj.FirstOrDefault(t => t.ItemID == _obj.ItemID);
+                    if (old == null)
+                        Utils.OderDObj.Add(obj);
+                    else
+                    {
+                        foreach (var a in Utils.OderDAObj.Where(a => a.OrderDID == old.OrderDID).ToList())
+                            Utils.OderDAObj.Remove(a);
+                        Utils.OderDObj[Utils.OderDObj.IndexOf(old)] = obj;
+                    }
                     await Navigation.PopAsync();
                 }
             }
