@@ -74,12 +74,12 @@ public class State
     /// <summary>Next id of a kind: start for the first one, then one more each time.</summary>
     public long Next(string kind, long start) => Seq[kind] = Seq.TryGetValue(kind, out var last) ? last + 1 : start;
 
-    /// <summary>Order points less redeemed points less expired points that were not redeemed ones.</summary>
+    /// <summary>Order points less redeemed points less expired order points.</summary>
     public decimal Balance(long client)
     {
         var p = Points.Where(x => x.ClientID == client).ToList();
         return p.Where(x => x.PointTypeID == "2").Sum(x => x.Points)
-            - (p.Where(x => x.PointTypeID == "7").Sum(x => x.Points) + p.Where(x => x.ExpiryDate < DateTime.Now && x.PointTypeID != "7").Sum(x => x.Points));
+            - (p.Where(x => x.PointTypeID == "7").Sum(x => x.Points) + p.Where(x => x.ExpiryDate < DateTime.Now && x.PointTypeID == "2").Sum(x => x.Points));
     }
 }
 

@@ -15,9 +15,9 @@ namespace CalneLor.Tests
         /// <summary>An order of the client's, placed with the service: 10 points per whole unit.</summary>
         void Order(long clientId, decimal amount) => service.Post<long>("Add_ClientOrder", new { OderHObj = new { ClientID = clientId, OrderAmount = amount } });
 
-        /// <summary>The registration gift's record as it stands a year on: expired.</summary>
-        static void ExpireRegistrationGift(long clientId) =>
-            ServiceState.Of(s => { s.Points.Single(p => p.ClientID == clientId && p.PointTypeID == "1").ExpiryDate = DateTime.Now.AddDays(-1); return 0; });
+        /// <summary>The client's first record of a type (1 the registration gift, 2 an order) as it stands a year on: expired.</summary>
+        static void Expire(long clientId, string type) =>
+            ServiceState.Of(s => { s.Points.First(p => p.ClientID == clientId && p.PointTypeID == type).ExpiryDate = DateTime.Now.AddDays(-1); return 0; });
 
         static PhoneHost OpenLoyalty(PhoneHost phone, string balance)
         {
@@ -54,10 +54,12 @@ namespace CalneLor.Tests
             using var phone = service.SignedIn(out var clientId);
             OpenLoyalty(phone, "0");
             phone.WaitFor("\"You are 100 points away from your next voucher: 10% off\"");
+            Order(clientId, 10m);
             Order(clientId, 40m);
             service.Post<long>("Add_Voucher_client", new { ClientID = clientId, VoucherID = 1, PointAmount = 100 });
-            ExpireRegistrationGift(clientId);
-            OpenLoyalty(phone, "250");
+            Expire(clientId, "1");
+            Expire(clientId, "2");
+            OpenLoyalty(phone, "300");
             phone.WaitFor("\"You can redeem your points with : 2 JOD off\"");
         }
 
@@ -74,16 +76,18 @@ namespace CalneLor.Tests
         }
 
         [Fact]
-        public void MyPointCountsAnExpiredRecordAsExpiredAndTakesItFromTheBalance()
+        public void MyPointCountsAnExpiredOrderRecordAsExpiredAndTakesItFromTheBalanceButNotAnExpiredGift()
         {
             using var phone = service.SignedIn(out var clientId);
             Order(clientId, 13.5m);
-            ExpireRegistrationGift(clientId);
-            OpenLoyalty(phone, "80");
+            Order(clientId, 5m);
+            Expire(clientId, "1");
+            Expire(clientId, "2");
+            OpenLoyalty(phone, "50");
             phone.Do("tap My Point");
             var screen = phone.WaitFor("\"+ 130.0\"");
             Assert.Contains("\"+ 50.0\"", screen);
-            Assert.Equal(("80.0", "0", "130.0", "50.0"), (Total(screen, "My Point"), Total(screen, "Redeemed"), Total(screen, "Orders"), Total(screen, "Expired")));
+            Assert.Equal(("50.0", "0", "180.0", "130.0"), (Total(screen, "My Point"), Total(screen, "Redeemed"), Total(screen, "Orders"), Total(screen, "Expired")));
         }
 
         class Point { public string PointTypeID; public decimal Points; }

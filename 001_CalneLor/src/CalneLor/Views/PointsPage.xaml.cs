@@ -39,12 +39,12 @@ namespace CalneLor.Views
 					// a string to match.
 					var RedeemedPoint = ls.Where(r => r.PointTypeID == ((int)REWARD_TYPE.REWARD_REDEEM).ToString()).Sum(r => r.Points);
 					// Expiry is checked against local device time at load, so an entry drops into
-					// Expired only on a later reload. Redeem records are never counted as expired.
-					var ExpiredPoints = ls.Where(r => r.ExpiryDate < DateTime.Now && r.PointTypeID != ((int)REWARD_TYPE.REWARD_REDEEM).ToString()).Sum(r => r.Points);
+					// Expired only on a later reload. Only purchase records, the ones the balance
+					// adds, are counted as expired.
+					var ExpiredPoints = ls.Where(r => r.ExpiryDate < DateTime.Now && r.PointTypeID == ((int)REWARD_TYPE.REWARD_PURCHASED).ToString()).Sum(r => r.Points);
 					var OrderTotal = (ls.Where(r => r.PointTypeID == ((int)REWARD_TYPE.REWARD_PURCHASED).ToString()).Sum(r => r.Points));
 					// Balance is purchased points minus redeemed and expired points, e.g. 500 -
-					// (120 + 80) = 300. Expired points come from every non-redeem type, not only
-					// purchases.
+					// (120 + 80) = 300.
 					var MyPoint = OrderTotal - (RedeemedPoint + ExpiredPoints);
 					lblRedemmedNum.Text = RedeemedPoint.ToString();
 					lblExpiredNum.Text = ExpiredPoints.ToString();

@@ -38,10 +38,10 @@ namespace CalneLor.Views
                     var _Client_Point = await Utils.GetAsync<List<Client_Point>>($"{Constants.URL}/Get_Client_Point/{App._Client.ClientID}", "");
 
                     decimal _Adjustment = _Client_Point.Where(r => r.PointTypeID == ((int)Utils.TypePoint.Adjustment).ToString()).Sum(r => r.Points);
-                    decimal ExPoint = _Client_Point.Where(r => r.ExpiryDate < DateTime.Now  && r.PointTypeID != ((int)Utils.TypePoint.Adjustment).ToString()).Sum(r => r.Points);
-                    // Balance is the Point-type total minus adjustments and minus every expired
-                    // row that is not an adjustment. For example, 500 earned, 100 adjusted and 50
-                    // expired gives 350.
+                    decimal ExPoint = _Client_Point.Where(r => r.ExpiryDate < DateTime.Now  && r.PointTypeID == ((int)Utils.TypePoint.Point).ToString()).Sum(r => r.Points);
+                    // Balance is the Point-type total minus adjustments and minus the expired
+                    // Point-type rows. For example, 500 earned, 100 adjusted and 50 expired gives
+                    // 350.
                     decimal _MyPoint = _Client_Point.Where(r => r.PointTypeID == ((int)Utils.TypePoint.Point).ToString()).Sum(r => r.Points) - (_Adjustment + ExPoint);
 
                     // Convert.ToInt64 rounds to the nearest whole number, with halves going to
@@ -149,7 +149,7 @@ namespace CalneLor.Views
         async void BtnHistory_Clicked(object sender, EventArgs e)
         {
             // IsBusy is shared with the voucher handler, so history navigation is skipped while a
-            // redemption is in progress.
+            // redemption is in progress, and a second tap is skipped while the page is pushed.
             if (IsBusy)
             {
                 return;
@@ -157,6 +157,7 @@ namespace CalneLor.Views
 
             try
             {
+                IsBusy = true;
                 await Navigation.PushAsync(new PointsPage());
             }
             catch (Exception ex)
