@@ -42,6 +42,12 @@ namespace CalneLor.Tests
 
             phone.Do("menu");
             phone.Do("tap My Profile");
+            var account = ServiceState.Of(s => { var c = s.Clients.Find(c => c.ClientID == clientId); s.Clients.Remove(c); return c; });
+            phone.Do("tap Delete My Account");
+            Assert.Contains("ALERT DALTENOR: not completed", phone.Do("answer Yes"));
+            phone.Do("answer OK");
+            Assert.NotNull(SignInTests.Stored(phone, "ClientInfo"));
+            ServiceState.Of(s => { s.Clients.Add(account); return 0; });
             Assert.Contains("[Yes] [No]", phone.Do("tap Delete My Account"));
             phone.Do("answer Yes");
             phone.WaitFor("\"Jordan\" (selected)");

@@ -4,6 +4,7 @@ namespace CalneLor.Views
 	using System;
 	using System.Collections.ObjectModel;
 	using System.Globalization;
+	using System.Linq;
 	using System.Threading.Tasks;
 	using Xamarin.Forms;
 
@@ -81,6 +82,12 @@ namespace CalneLor.Views
 					{
 						var v = await Utils.GetAsync<int>(
 									string.Format(Constants.URL + "/Delete_ClientAccount/{0}", App._Client.ClientID), "");
+						// A result of 0 or less is a refused delete; the account stays on the phone.
+						if (v <= 0)
+						{
+							await DisplayAlert("DALTENOR", (App.lang == 1) ? "not completed" : "لم تتم العملية", "OK");
+							return;
+						}
 						// The stored client info is removed and the client cleared before going
 						// back to the splash screen.
 						Application.Current.Properties.Remove("ClientInfo");
@@ -165,9 +172,9 @@ namespace CalneLor.Views
 					pkYear.Items.Add(i.ToString());
 
 				// Culture month names hold thirteen entries, the last empty for thirteen-month
-				// calendars, so an empty thirteenth item also appears in the month list.
+				// calendars; that empty thirteenth one is left out of the month list.
 				string[] monthsPicker = CultureInfo.GetCultureInfo(((App.lang == 1) ? "en" : "ar")).DateTimeFormat.MonthNames;
-				foreach (var m in monthsPicker)
+				foreach (var m in monthsPicker.Take(12))
 					pkMonth.Items.Add(m);
 
 
@@ -195,8 +202,9 @@ namespace CalneLor.Views
 					pkDay.SelectedIndex = App._Client.BirthDate.Day - 1;
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				await DisplayAlert("ERR", ex.Message, "OK");
 			}
 		}
 
@@ -236,7 +244,8 @@ namespace CalneLor.Views
 					return;
 				}
 
-				var cl = App._Client;
+				// A copy is filled, so a refused update leaves App._Client as it was.
+				var cl = Newtonsoft.Json.JsonConvert.DeserializeObject<Client_Info>(Newtonsoft.Json.JsonConvert.SerializeObject(App._Client));
 				cl.ClientNameF = txtUsername.Text;
 				// The same entered name is stored in both name fields.
 				cl.ClientNameL = txtUsername.Text;
@@ -259,6 +268,7 @@ namespace CalneLor.Views
 				}
 				// Local state is written only after the service accepts the update, so the stored
 				// country and client info stay in step with the server.
+				App._Client = cl;
 				App._Country = pkCountry.SelectedItem as Country;
 				Xamarin.Essentials.Preferences.Set("CountryID", App._Country.CountryID);
 				string clittentInfo = Newtonsoft.Json.JsonConvert.SerializeObject(cl);
