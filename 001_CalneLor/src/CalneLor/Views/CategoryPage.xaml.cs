@@ -21,8 +21,8 @@ namespace CalneLor.Views
         private CollectionView lstVCategory;
 
         /// <summary>
-        /// Fetches categories, binds them, then registers the push token; every failure is
-        /// swallowed, so a failed request leaves the list as it was.
+        /// Fetches categories, binds them, then registers the push token; a failed request is
+        /// shown in an alert and leaves the list as it was.
         /// </summary>
         private async Task LoadData()
         {
@@ -56,8 +56,9 @@ namespace CalneLor.Views
                     await Utils.PostAsync<long>(Constants.URL + "/Update_FCMToken", r, "", "");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("ERR", ex.Message, "OK");
             }
             finally
             {
