@@ -2,6 +2,7 @@ using CalneLor.Models;
 using System;
 using System.Collections.ObjectModel;
 using System.Globalization;
+using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using CalneLor.Helper;
@@ -28,8 +29,7 @@ namespace CalneLor.Views
         /// <summary>
         /// Fills the country picker from the web service and preselects App._Country. IsBusy stops
         /// a second run while one is pending. Any failure, such as a network error or a null list,
-        /// is swallowed and leaves the picker empty, which later blocks sign-up at the country
-        /// check.
+        /// is shown in an alert and leaves the picker empty.
         /// </summary>
         private async Task LoadData()
         {
@@ -51,9 +51,9 @@ namespace CalneLor.Views
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                await DisplayAlert("ERR", ex.Message, "OK");
             }
             finally
             {
@@ -95,10 +95,9 @@ namespace CalneLor.Views
             for (var i = dt; i >= start; i--)
                 pkYear.Items.Add(i.ToString());
             var cul = CultureInfo.GetCultureInfo(App.lang == 1 ? "en" : "ar");
-            // MonthNames has 13 entries, the last one empty, so the picker shows a blank 13th
-            // item. Choosing it makes DaysInMonth throw in FillDay, and that error is swallowed.
+            // MonthNames has 13 entries, the last one empty; the picker takes the first 12.
             string[] nums = cul.DateTimeFormat.MonthNames;
-            foreach (var m in nums)
+            foreach (var m in nums.Take(12))
                 pkMonth.Items.Add(m);
             pkYear.SelectedIndexChanged += PkYear_SelectedIndexChanged;
             pkMonth.SelectedIndexChanged += PkMonth_SelectedIndexChanged;

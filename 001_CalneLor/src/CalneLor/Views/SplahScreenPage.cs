@@ -41,7 +41,7 @@ namespace CalneLor.Views
                 {
                     App._Client = JsonConvert.DeserializeObject<Client_Info>(Application.Current.Properties["ClientInfo"].ToString(), Utils._serializerSettings);
                     // The name is read before the null test, so a null profile throws here and
-                    // lands in the catch, which also opens the login page.
+                    // lands in the catch, which tells of the error and also opens the login page.
                     if (string.IsNullOrWhiteSpace(App._Client.ClientNameF) || App._Client == null)
                     {
                         Application.Current.MainPage = new NavigationPage(new NewLoginPage());
@@ -76,6 +76,7 @@ namespace CalneLor.Views
             }
             catch (Exception ex)
             {
+                await DisplayAlert("ERR", ex.Message, "OK");
                 Application.Current.MainPage = new NavigationPage(new NewLoginPage());
             }
         }

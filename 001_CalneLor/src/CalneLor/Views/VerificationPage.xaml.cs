@@ -230,8 +230,8 @@ namespace CalneLor.Views
                 }
                 catch (Exception er)
                 {
-                    // Any failure is dropped without a message; finally still clears IsBusy.
-                    return;
+                    // A failure is shown and no success message; finally still clears IsBusy.
+                    await DisplayAlert("ERR", er.Message, "OK");
                 }
                 finally
                 {
