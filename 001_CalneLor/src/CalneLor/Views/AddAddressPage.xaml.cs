@@ -1,5 +1,6 @@
 using Acr.UserDialogs;
 using System;
+using System.Globalization;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -212,9 +213,7 @@ namespace CalneLor.Views
                     return;
                 }
                 
-                // IsNullOrEmpty lets a name made only of spaces through, unlike the
-                // IsNullOrWhiteSpace checks on the other fields.
-                if (string.IsNullOrEmpty(txtNickname.Text))
+                if (string.IsNullOrWhiteSpace(txtNickname.Text))
                 {
                     await DisplayAlert("Northside Eatery", App.lang == 1 ? "Enter Delivey Locaation Name" : "أدخل اسم عنوان التوصيل", "OK");
                     return;
@@ -245,10 +244,10 @@ namespace CalneLor.Views
                     add.Floor = string.IsNullOrWhiteSpace(txtFloor.Text) ? "" : txtFloor.Text;
                     add.Building = string.IsNullOrWhiteSpace(txtBuilding.Text) ? "" : txtBuilding.Text;
                     add.Street = string.IsNullOrWhiteSpace(txtStreet.Text) ? "" : txtStreet.Text;
-                    // ToString uses the current culture, so the decimal separator can vary with
-                    // the phone's settings, e.g. "31.95" or "31,95".
-                    add.Gps_X = Longitude.ToString();
-                    add.Gps_Y = Latitude.ToString();
+                    // Invariant culture, so the decimal separator is always a point, e.g. "31.95",
+                    // whatever the phone's settings.
+                    add.Gps_X = Longitude.ToString(CultureInfo.InvariantCulture);
+                    add.Gps_Y = Latitude.ToString(CultureInfo.InvariantCulture);
 
                     // The long result is not read; only a failed status matters, and it surfaces
                     // as the exception shown by the catch block.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 
 using Acr.UserDialogs;
@@ -149,15 +150,15 @@ namespace CalneLor.Views
 				var b											= ((ImageButton)sender).BindingContext as Branch;
 				if (b != null)
 				{
-					Location l									= new Location(Convert.ToDouble(b.Latitude), Convert.ToDouble(b.Longitude));
+					Location l									= new Location(Convert.ToDouble(b.Latitude, CultureInfo.InvariantCulture), Convert.ToDouble(b.Longitude, CultureInfo.InvariantCulture));
 					MapLaunchOptions mo							= new MapLaunchOptions { NavigationMode = NavigationMode.Driving };
 
 					await Map.OpenAsync(l, mo);
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
-				return;
+				await DisplayAlert("ERR", ex.Message, "OK");
 			}
 			finally
 			{

@@ -32,6 +32,7 @@ namespace CalneLor.Views
             {
                 try
                 {
+                    IsBusy = true;
                     // Areas are fetched again on every appearance for the current CountryID, so a
                     // country change is picked up.
                     lstAddress = await Utils.GetAsync<ObservableCollection<Address_Info>>(string.Format(Constants.URL + "/Get_All_Address_Info/{0}", App._Country.CountryID), "");
