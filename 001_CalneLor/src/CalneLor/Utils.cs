@@ -72,8 +72,8 @@ namespace CalneLor
             try
             {
                 // A new client is made on every call, apart from the shared one, so the headers
-                // set here reach only this lookup.
-                var client = new HttpClient();
+                // set here reach only this lookup; it is disposed when the call ends.
+                using var client = new HttpClient();
                 client.DefaultRequestHeaders.Accept.Clear();
                 client.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (Windows NT 6.1) AppleWebKit/535.1 (KHTML, like Gecko) Chrome/14.0.835.202 Safari/535.1");
                 using (var response = await client.GetAsync("https://ipapi.co/json/"))

@@ -31,14 +31,14 @@ namespace CalneLor.Control
 
 
         /// <summary>
-        /// Throws on any non-numeric text, since int.Parse is used instead of TryParse; empty or
-        /// null text leaves Text unchanged.
+        /// Text that is not a whole number (empty, a lone minus sign, a decimal point or one too
+        /// large for an int) leaves Text unchanged.
         /// </summary>
         private void Entry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            if (!string.IsNullOrEmpty(e.NewTextValue))
+            if (int.TryParse(e.NewTextValue, out int qty))
             {
-                Text = int.Parse(e.NewTextValue);
+                Text = qty;
             }
         }
 

@@ -509,8 +509,8 @@ namespace CalneLor.Views
         {
 
             // Every figure is rebuilt from the cart and the current selections on each call, so
-            // the discount and fee fields are reset first; otherwise a promo or voucher dropped
-            // since the last call would stay on the order header.
+            // the discount and fee fields and the promo row are reset first; otherwise a promo or
+            // voucher dropped since the last call would stay on the order header.
             Utils.OderH.OrderAmount = Utils.OderDObj.Sum(t => t.ItemPrice);
             Utils.OderH.OrderFees = 0;
             Utils.OderH.PromoID = 0;
@@ -518,6 +518,7 @@ namespace CalneLor.Views
             Utils.OderH.VoucherDiscount = 0;
             Utils.OderH.VoucherID = 0;
 
+            stkPromoDiscount.IsVisible = false;
             if (_PromoCode != null)
             {
                 stkPromoDiscount.IsVisible = true;

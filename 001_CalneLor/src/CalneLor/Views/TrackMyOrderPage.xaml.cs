@@ -85,6 +85,10 @@ namespace CalneLor.Views
             {
                 await DisplayAlert("Err", ex.Message, "OK");
             }
+            finally
+            {
+                IsBusy = false;
+            }
         }
     }
 }
