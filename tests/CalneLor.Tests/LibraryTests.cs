@@ -75,18 +75,18 @@ namespace CalneLor.Tests
         }
 
         [Fact]
-        public void TheCategoryPageTellsOfARequestThatFails()
+        public async System.Threading.Tasks.Task TheCategoryPageTellsOfARequestThatFails()
         {
             var offline = CalneLor.Server.ServiceHost.Build(new[] { "--urls", "http://127.0.0.1:0" });
             lock (CalneLor.Server.Store.Open) CalneLor.Server.Store.Open.RemoveAt(CalneLor.Server.Store.Open.Count - 1);
-            offline.StartAsync().Wait();
+            await offline.StartAsync();
             Environment.SetEnvironmentVariable("CALNELOR_SERVICE_URL", offline.Urls.First() + "/Service1.svc");
             PhoneHost phone;
             try { phone = service.SignedIn(out _); }
             finally { Environment.SetEnvironmentVariable("CALNELOR_SERVICE_URL", service.Url); }
             using (phone)
             {
-                offline.StopAsync().Wait();
+                await offline.StopAsync();
                 phone.OnMain(() => Detail(phone).PushAsync(New(phone, "CalneLor.Views.CategoryPage")));
                 Assert.Contains("ALERT ERR: Connection refused", phone.WaitFor("ALERT ERR"));
             }
