@@ -22,7 +22,7 @@ namespace CalneLor.Droid
             // UI thread.
             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
             {
-                var appToolbar = Xamarin.Essentials.Platform.CurrentActivity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(2131231194);
+                var appToolbar = Xamarin.Essentials.Platform.CurrentActivity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(Resource.Id.toolbar);
                 // A missing toolbar or a null or empty value leaves the badge unchanged.
                 if (appToolbar != null && !string.IsNullOrEmpty(value))
                 {
