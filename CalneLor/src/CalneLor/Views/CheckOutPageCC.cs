@@ -53,7 +53,7 @@ namespace CalneLor.Views
         Frame frAddressOrBranch;
         Label txtVoucherDiscount, txtPromoDiscount, txtItemAmt, txtDeliveryAmt, txtTotalAmt;
         StackLayout stkDeliveryAmt, stkPromoDiscount, stkVoucherDiscount;
-        Command LoadComman;
+        Command LoadCommand;
         private async System.Threading.Tasks.Task LoadData()
         {
             // IsBusy is shared by every handler on this page, so a load already running, or any
@@ -65,24 +65,24 @@ namespace CalneLor.Views
                 IsBusy = true;
                 using (UserDialogs.Instance.Loading(""))
                 {
-                    var rs5 = await Utils.GetAsync<List<Voucher_info>>(Constants.URL + "/Get_Voucher_infoByClient/" + App._Client.ClientID.ToString());
-                    pkVoucher.ItemsSource = rs5;
+                    var lstVoucher = await Utils.GetAsync<List<Voucher_info>>(Constants.URL + "/Get_Voucher_infoByClient/" + App._Client.ClientID.ToString());
+                    pkVoucher.ItemsSource = lstVoucher;
 
-                    var rs = await Utils.GetAsync<List<Client_Address>>(Constants.URL + "/Get_Client_Address/" + App._Client.ClientID.ToString());
+                    var lstAddress = await Utils.GetAsync<List<Client_Address>>(Constants.URL + "/Get_Client_Address/" + App._Client.ClientID.ToString());
                     // With exactly one saved address, it is used even if not marked default.
                     // Otherwise the first address flagged IsDefault is used. If none is flagged,
                     // or the list is empty, _Client_Address stays as it was, and when that is null
                     // the label prompts the user to pick one.
-                    for (int i = 0; i < rs.Count; i++)
+                    for (int i = 0; i < lstAddress.Count; i++)
                     {
-                        if (rs.Count == 1)
+                        if (lstAddress.Count == 1)
                         {
-                            _Client_Address = rs[i];
+                            _Client_Address = lstAddress[i];
                             break;
                         }
-                        if (rs.ElementAt(i).IsDefault)
+                        if (lstAddress.ElementAt(i).IsDefault)
                         {
-                            _Client_Address = rs[i];
+                            _Client_Address = lstAddress[i];
                             break;
                         }
 
@@ -96,8 +96,8 @@ namespace CalneLor.Views
                     else
                         lblAddressName.Text = App.lang == 1 ? "Select or add address" : "اختر او اضف عنوان";
 
-                    var rs4 = await Utils.GetAsync<List<Branch>>(Constants.URL + "/Get_BranchByCountry/" + App._Country.CountryID);
-                    pkBranch.ItemsSource = rs4;
+                    var lstBranch = await Utils.GetAsync<List<Branch>>(Constants.URL + "/Get_BranchByCountry/" + App._Country.CountryID);
+                    pkBranch.ItemsSource = lstBranch;
 
                     // Totals are recalculated once the address is known, because the delivery fee
                     // depends on it.
@@ -164,7 +164,7 @@ namespace CalneLor.Views
             // lists include it.
             MessagingCenter.Subscribe<AddAddressPage>(this, "AddedAddress", (sender) =>
             {
-                LoadComman.Execute(null);
+                LoadCommand.Execute(null);
             });
 
             Title = App.lang == 1 ? "Checkout" : "الطلب";
@@ -278,7 +278,7 @@ namespace CalneLor.Views
                     stkPickUpSelect
                 }
             };
-            StackLayout stkDateTime = new StackLayout
+            StackLayout stkOrderMethod = new StackLayout
             {
                 Margin = 3,
                 Spacing=3,
@@ -286,7 +286,7 @@ namespace CalneLor.Views
             };
 
 
-            StackLayout stkDeliveryType2 = new StackLayout
+            StackLayout stkAsap = new StackLayout
             {
                 WidthRequest = 140,
                 Orientation = StackOrientation.Horizontal,
@@ -296,7 +296,7 @@ namespace CalneLor.Views
                 }
             };
 
-            StackLayout stkDeliveryType3 = new StackLayout
+            StackLayout stkLater = new StackLayout
             {
                 WidthRequest = 140,
                 Orientation = StackOrientation.Horizontal,
@@ -310,11 +310,11 @@ namespace CalneLor.Views
             {
                 Orientation = StackOrientation.Horizontal,
                 Children = {
-                    stkDeliveryType2,
-                    stkDeliveryType3
+                    stkAsap,
+                    stkLater
                 }
             };
-            StackLayout stkDateTime3 = new StackLayout
+            StackLayout stkDateTime = new StackLayout
             {
                 Margin = 3,
                 Spacing=3,
@@ -322,7 +322,7 @@ namespace CalneLor.Views
             };
 
 
-            StackLayout stkPaymentMetod = new StackLayout
+            StackLayout stkCash = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 Spacing = 3,
@@ -330,7 +330,7 @@ namespace CalneLor.Views
                     lblCash,rdCash
                 }
             };
-            StackLayout stkPaymentMetod3 = new StackLayout
+            StackLayout stkCreditOnDelivery = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 Spacing = 3,
@@ -339,7 +339,7 @@ namespace CalneLor.Views
                 }
             };
 
-            StackLayout stkPaymentMetod2 = new StackLayout
+            StackLayout stkCredit = new StackLayout
             {
                 Orientation = StackOrientation.Horizontal,
                 Spacing = 3,
@@ -351,9 +351,9 @@ namespace CalneLor.Views
             {
                 Spacing = 10,
                 Children = {
-                    new IFrame{Content =stkPaymentMetod,IsVisible=App._Country.HasCash},
-                    new IFrame{Content =stkPaymentMetod3,IsVisible=App._Country.HasCreditOnDelivery },
-                    new IFrame{Content =stkPaymentMetod2,IsVisible=App._Country.HasCredit }
+                    new IFrame{Content =stkCash,IsVisible=App._Country.HasCash},
+                    new IFrame{Content =stkCreditOnDelivery,IsVisible=App._Country.HasCreditOnDelivery },
+                    new IFrame{Content =stkCredit,IsVisible=App._Country.HasCredit }
                 }
             };
             StackLayout stkPaymentMethod = new StackLayout
@@ -379,6 +379,14 @@ namespace CalneLor.Views
                     Margin = 3,
                     Spacing=3,
                     Children = { new Label {Text = App.lang == 1 ? "Voucher" : "القسائم", FontAttributes = FontAttributes.Bold}, pkVoucher } } };
+            var frOrderMethod = new Frame
+            {
+                IsClippedToBounds = true,
+                Padding = 5,
+                CornerRadius = 5,
+
+                Content = stkOrderMethod
+            };
             var frDateAndTime = new Frame
             {
                 IsClippedToBounds = true,
@@ -386,14 +394,6 @@ namespace CalneLor.Views
                 CornerRadius = 5,
 
                 Content = stkDateTime
-            };
-            var frOrderOption = new Frame
-            {
-                IsClippedToBounds = true,
-                Padding = 5,
-                CornerRadius = 5,
-
-                Content = stkDateTime3
             };
             var frPaymentMethod = new Frame
             {
@@ -448,23 +448,23 @@ namespace CalneLor.Views
             // LoadData runs.
             chkDelivery.IsEnabled = App._Country.HasDelivery;
             chkDelivery.IsChecked = App._Country.HasDelivery;
-            var scrleay = new ScrollView();
+            var scroll = new ScrollView();
 
 
-            scrleay.Content = new StackLayout
+            scroll.Content = new StackLayout
             {
                 Padding = 5,
                 Spacing = 5,
-                Children = { frDateAndTime, frOrderOption, frAddressOrBranch, frPaymentMethod,
+                Children = { frOrderMethod, frDateAndTime, frAddressOrBranch, frPaymentMethod,
                     frPromo,frVoucher,frAmount,btnPlaceOrder
                 }
             };
-            Content = scrleay;
+            Content = scroll;
 
             // The command is created after the whole layout exists, because LoadData writes to the
             // pickers and labels.
-            LoadComman = new Command(async () => await LoadData());
-            LoadComman.Execute(null);
+            LoadCommand = new Command(async () => await LoadData());
+            LoadCommand.Execute(null);
 
             MessagingCenter.Subscribe<ClientAddressSelectPopUp, string>(this, "AddNewAddres", async (sender, arg) =>
              {
@@ -650,15 +650,15 @@ namespace CalneLor.Views
                     return;
                 }
                 // The code is escaped because it becomes a URL path segment.
-                var rs = await Utils.GetAsync<List<PromoCode_info>>(Constants.URL + "/Get_PromoCode_info/" + Uri.EscapeDataString(txtpromoCode.Text) + "/" + App._Client.ClientID);
-                if (rs.Count == 0)
+                var lstPromo = await Utils.GetAsync<List<PromoCode_info>>(Constants.URL + "/Get_PromoCode_info/" + Uri.EscapeDataString(txtpromoCode.Text) + "/" + App._Client.ClientID);
+                if (lstPromo.Count == 0)
                 {
                     await DisplayAlert(" ", App.lang == 1 ? "Wrong promo code" : "الرمز الترويجي غير صحيح", "OK");
                     txtpromoCode.Text = "";
                     return;
                 }
                 // If the lookup returns several matches, the first one is applied.
-                _PromoCode = rs.FirstOrDefault();
+                _PromoCode = lstPromo.FirstOrDefault();
                 CalcOrder();
 
             }
@@ -737,8 +737,8 @@ namespace CalneLor.Views
                     }
 
 
-                    // Pickup maps to 2 and anything else to 1, matching the OrderMethod values.
-                    OrderType = chkPickup.IsChecked ? 2 : 1;
+                    // Pickup maps to OrderMethod.PickUp and anything else to OrderMethod.Delivery.
+                    OrderType = chkPickup.IsChecked ? (int)OrderMethod.PickUp : (int)OrderMethod.Delivery;
                     if (OrderType == (int)OrderMethod.Delivery)
                     {
                         clientAddressID = _Client_Address.ClientAddressID;
@@ -774,16 +774,16 @@ namespace CalneLor.Views
                     Utils.OderH.OrderType = OrderType;
                     Utils.OderH.StatusID = 1;
 
-                    var rs6 = await Utils.GetAsync<List<BranchOpenHour>>(Constants.URL + "/Get_BranchOpenHour/" + Utils.OderH.BranchID);
+                    var lstOpenHour = await Utils.GetAsync<List<BranchOpenHour>>(Constants.URL + "/Get_BranchOpenHour/" + Utils.OderH.BranchID);
                     // Only the first opening-hours row is checked. With no rows, the order is not
                     // restricted by time.
-                    if (rs6.Count > 0)
+                    if (lstOpenHour.Count > 0)
                     {
-                        var tmpFromTime = rs6.ElementAt(0).FromOpenHour;
-                        var tmpToTime = rs6.ElementAt(0).ToOpenHour;
+                        var tmpFromTime = lstOpenHour.ElementAt(0).FromOpenHour;
+                        var tmpToTime = lstOpenHour.ElementAt(0).ToOpenHour;
 
-                        var cnvFromTime = rs6.ElementAt(0).FromOpenHour.TimeOfDay;
-                        var cnvToTime = rs6.ElementAt(0).ToOpenHour.TimeOfDay;
+                        var cnvFromTime = lstOpenHour.ElementAt(0).FromOpenHour.TimeOfDay;
+                        var cnvToTime = lstOpenHour.ElementAt(0).ToOpenHour.TimeOfDay;
                         if (!TimeBetween(Utils.OderH.DeliveryDate, cnvFromTime, cnvToTime))
                         {
                             // The loading dialog is hidden before the alert so the message is not
@@ -800,10 +800,10 @@ namespace CalneLor.Views
 
                     // Rush-hour rows only produce an informational alert; the order still
                     // proceeds.
-                    var rs7 = await Utils.GetAsync<List<RushHour>>(Constants.URL + "/Get_RushHour");
-                    if (rs7.Count > 0)
+                    var lstRushHour = await Utils.GetAsync<List<RushHour>>(Constants.URL + "/Get_RushHour");
+                    if (lstRushHour.Count > 0)
                     {
-                        await DisplayAlert("Olive Grove Kitchen", App.lang == 1 ? rs7[0].DescriptionF : rs7[0].DescriptionL, "OK");
+                        await DisplayAlert("Olive Grove Kitchen", App.lang == 1 ? lstRushHour[0].DescriptionF : lstRushHour[0].DescriptionL, "OK");
                     }
 
 
@@ -950,7 +950,7 @@ namespace CalneLor.Views
                     // the try block: 1 means no location support, 2 means location is turned off,
                     // and 3 is any other error.
                     int errChk = 0;
-                    Object xEx = default(Object);
+                    Exception xEx = null;
                     try
                     {
                         // The token and the request both allow 20 seconds, so the location lookup
@@ -987,8 +987,7 @@ namespace CalneLor.Views
                             await DisplayAlert("Olive Grove Kitchen", AppResources.m_KindlyEnableLocationonyourdevice_, "OK");
                             break;
                         case 3:
-                            Exception ex = xEx as Exception;
-                            await DisplayAlert("ERR", ex.Message, "OK");
+                            await DisplayAlert("ERR", xEx.Message, "OK");
                             break;
                         default:
                             break;
