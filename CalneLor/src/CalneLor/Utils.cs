@@ -53,8 +53,7 @@ namespace CalneLor
         /// </summary>
         public static decimal RoundPrice(decimal Price)
         {
-            Price = Math.Round(Price, 2, MidpointRounding.AwayFromZero);
-            return Price;
+            return Math.Round(Price, 2, MidpointRounding.AwayFromZero);
         }
 
         public static string Price(decimal Price)

@@ -58,7 +58,7 @@ namespace CalneLor.Views
             lblNote = new Label() { Text = App.lang == 1 ? "Set as default address ?" : "ضبط كعنوان افتراضي ؟", WidthRequest = Utils.width * 0.65 };
             swDef = new CheckBox();
 
-            lblGps = new Label() { Text = App.lang == 1 ? "Get your location ?" : "التقاط احداثيات موقعك الحالي ؟", WidthRequest = Utils.width * 0.65 }; ;
+            lblGps = new Label() { Text = App.lang == 1 ? "Get your location ?" : "التقاط احداثيات موقعك الحالي ؟", WidthRequest = Utils.width * 0.65 };
             swGps = new CheckBox() { IsChecked = true };
 
             btnSave = new Button() { Text = App.lang == 1 ? "Save address" : "حفظ العنوان", VerticalOptions = LayoutOptions.EndAndExpand };
@@ -228,7 +228,6 @@ namespace CalneLor.Views
                 using (UserDialogs.Instance.Loading(""))
                 {
                     var add = new Client_Address();
-                    var mob = txtMobile.Text;
                     add.AddressID = Convert.ToInt32(txtArea.ClassId);
                     // The two labels are never given text on this page, so this joins two empty
                     // parts unless something else sets them.
@@ -237,7 +236,7 @@ namespace CalneLor.Views
                     add.AddressName = txtNickname.Text;
                     add.ClientID = App._Client.ClientID;
                     add.AddressText = txtFreeAddress.Text;
-                    add.Phone1 = mob;
+                    add.Phone1 = txtMobile.Text;
                     // Every address saved from here is sent as default, whatever swDef holds.
                     add.IsDefault = true;
                     add.Flat = string.IsNullOrWhiteSpace(txtFlat.Text) ? "" : txtFlat.Text;

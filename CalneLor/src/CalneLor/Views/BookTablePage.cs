@@ -127,7 +127,7 @@ namespace CalneLor.Views
             Title = App.lang == 1 ? "Book a table" : "حجز طاولة";
 
 
-            var GrdDrop = new StackLayout
+            var Branch_Stack = new StackLayout
             {
                 Spacing = 10,
                 Children = {
@@ -135,25 +135,25 @@ namespace CalneLor.Views
                         new StackLayout{Orientation=StackOrientation.Horizontal, Children={ new Image{Source="ic_Location.png", WidthRequest=20, HeightRequest=20},lblLocationBranch} },
                 }
             };
-            var CountHrs_Stack = new StackLayout { HorizontalOptions = LayoutOptions.EndAndExpand, Orientation = StackOrientation.Horizontal, Spacing = 10, Children = { MinusBtn, PlusBtn } };
-            var Counter_Stack = new StackLayout { Orientation = StackOrientation.Horizontal, Children = { lblPeople, new Label() { Text = App.lang == 1 ? "People" : "اشخاص", Padding = 1 }, CountHrs_Stack } };
+            var CountBtn_Stack = new StackLayout { HorizontalOptions = LayoutOptions.EndAndExpand, Orientation = StackOrientation.Horizontal, Spacing = 10, Children = { MinusBtn, PlusBtn } };
+            var Counter_Stack = new StackLayout { Orientation = StackOrientation.Horizontal, Children = { lblPeople, new Label() { Text = App.lang == 1 ? "People" : "اشخاص", Padding = 1 }, CountBtn_Stack } };
             var pktime_Stack = new StackLayout() { Children = { TimePicker, new Image() { Source = "ic_clock.png", WidthRequest = 20, HeightRequest = 20, HorizontalOptions = LayoutOptions.End } } };
             var pkdate_Stack = new StackLayout() { Children = { DatePicker, new Image() { Source = "ic_clock.png", WidthRequest = 20, HeightRequest = 20, HorizontalOptions = LayoutOptions.End } } };
-            var Man_Stack = new StackLayout { Orientation = StackOrientation.Horizontal, Children = { swSmokingArea, lblSmokingArea } };
+            var Smoking_Stack = new StackLayout { Orientation = StackOrientation.Horizontal, Children = { swSmokingArea, lblSmokingArea } };
 
-            var frm1 = new Frame() { Padding = 5, Margin = 5 };
-            frm1.Content = new StackLayout
+            var frmBranch = new Frame() { Padding = 5, Margin = 5 };
+            frmBranch.Content = new StackLayout
             {
                 Children =
                         {
-                            GrdDrop,
+                            Branch_Stack,
                             new BoxView { HorizontalOptions=LayoutOptions.FillAndExpand,HeightRequest=1,BackgroundColor=Color.LightGray,Margin=new Thickness(10,0,10,0) },
                             new StackLayout{Orientation=StackOrientation.Horizontal, Children={ new Image{Source="ic_clock.png", WidthRequest=20, HeightRequest=20},lblOpenTime} }
                         }
             };
 
-            var frm2 = new Frame() { Padding = 5, Margin = 5 };
-            frm2.Content = new StackLayout
+            var frmBooking = new Frame() { Padding = 5, Margin = 5 };
+            frmBooking.Content = new StackLayout
             {
                 Children = {
                                     lblHowNMany,
@@ -165,7 +165,7 @@ namespace CalneLor.Views
                                                        lblPickerDate,
                                                        pkdate_Stack,
                                                        new BoxView { HorizontalOptions=LayoutOptions.FillAndExpand,HeightRequest=1,BackgroundColor=Color.LightGray ,Margin=new Thickness(10,0,10,0) },
-                                                       Man_Stack,
+                                                       Smoking_Stack,
                                                        new BoxView { HorizontalOptions=LayoutOptions.FillAndExpand,HeightRequest=1,BackgroundColor=Color.LightGray  ,Margin=new Thickness(10,0,10,0)},
                                                        txtNote
                                 }
@@ -205,8 +205,8 @@ namespace CalneLor.Views
                 {
                     Children =
                         {
-                            frm1,
-                            frm2,
+                            frmBranch,
+                            frmBooking,
                             btnBook,
                         }
                 }

@@ -51,50 +51,50 @@ namespace CalneLor.Views
 					};
 					imgNavigation.Clicked						+= ImgNavigation_Clicked;
 
-					Label l2 = new Label
+					Label lblBranchName = new Label
 					{
 						FontSize							= Device.GetNamedSize(NamedSize.Subtitle, typeof(Label)),
 					};
 					// The binding path is fixed when each item is built, so a change to App.lang
 					// only shows on a newly created page.
-					l2.SetBinding(Label.TextProperty, App.lang == 1 ? "BranchNameF" : "BranchNameL");
+					lblBranchName.SetBinding(Label.TextProperty, App.lang == 1 ? "BranchNameF" : "BranchNameL");
 
-					Label l1 = new Label
+					Label lblAddress = new Label
 					{
 						FontSize							= Device.GetNamedSize(NamedSize.Small, typeof(Label)),
 					};
-					l1.SetBinding(Label.TextProperty, App.lang == 1 ? "Address2" : "Address1");
+					lblAddress.SetBinding(Label.TextProperty, App.lang == 1 ? "Address2" : "Address1");
 
-					StackLayout p1 = new StackLayout
+					StackLayout stkInfo = new StackLayout
 					{
 						HorizontalOptions					= LayoutOptions.FillAndExpand,
 						Spacing								= 7,
-						Children							= { l2, l1 },
+						Children							= { lblBranchName, lblAddress },
 					};
 
-					StackLayout p2 = new StackLayout
+					StackLayout stkRow = new StackLayout
 					{
 						Padding								= 5,
 						Orientation							= StackOrientation.Horizontal,
-						Children							= {p1, imgNavigation},
+						Children							= {stkInfo, imgNavigation},
 					};
 
-					Frame p = new Frame
+					Frame frmBranch = new Frame
 					{
 						Margin								= new Thickness(0, 2, 0, 2),
 						Padding								= 2,
 						IsClippedToBounds					= true,
-						Content								= p2,
+						Content								= stkRow,
 						CornerRadius						= 5,
 					};
 
-					StackLayout p0 = new StackLayout
+					StackLayout stkItem = new StackLayout
 					{
-						Children							= { p },
+						Children							= { frmBranch },
 						Padding								= 3,
 					};
 
-					return p0;
+					return stkItem;
 				}),
 			};
 
@@ -124,8 +124,8 @@ namespace CalneLor.Views
 				// throws.
 				using (var dialog = UserDialogs.Instance.Loading("", null, null, true, null))
 				{
-					var o										= await Utils.GetAsync<List<Branch>>(string.Format(Constants.URL + "/Get_BranchByCountry/{0}", App._Country.CountryID), "");
-					lstVBranch.ItemsSource						= o;
+					var lstBranch								= await Utils.GetAsync<List<Branch>>(string.Format(Constants.URL + "/Get_BranchByCountry/{0}", App._Country.CountryID), "");
+					lstVBranch.ItemsSource						= lstBranch;
 				}
 			}
 			catch (Exception e)
@@ -147,13 +147,13 @@ namespace CalneLor.Views
 
 			try
 			{
-				var b											= ((ImageButton)sender).BindingContext as Branch;
-				if (b != null)
+				var branch										= ((ImageButton)sender).BindingContext as Branch;
+				if (branch != null)
 				{
-					Location l									= new Location(Convert.ToDouble(b.Latitude, CultureInfo.InvariantCulture), Convert.ToDouble(b.Longitude, CultureInfo.InvariantCulture));
-					MapLaunchOptions mo							= new MapLaunchOptions { NavigationMode = NavigationMode.Driving };
+					Location location							= new Location(Convert.ToDouble(branch.Latitude, CultureInfo.InvariantCulture), Convert.ToDouble(branch.Longitude, CultureInfo.InvariantCulture));
+					MapLaunchOptions options					= new MapLaunchOptions { NavigationMode = NavigationMode.Driving };
 
-					await Map.OpenAsync(l, mo);
+					await Map.OpenAsync(location, options);
 				}
 			}
 			catch (Exception ex)

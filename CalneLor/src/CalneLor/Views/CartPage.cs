@@ -94,7 +94,7 @@ namespace CalneLor.Views
                     LineBreakMode = LineBreakMode.TailTruncation,
 
                 };
-                lblItemName.SetBinding(Label.TextProperty, App.lang == 1 ? "ItemName" : "ItemName");
+                lblItemName.SetBinding(Label.TextProperty, "ItemName");
 
                 var lblPrice = new Label
                 {

@@ -49,11 +49,11 @@ namespace CalneLor.Views
                     var Device_Platform = Xamarin.Essentials.DeviceInfo.Platform.ToString();
                     Application.Current.Properties["OldFcmtocken"] = FCMToken;
                     await Application.Current.SavePropertiesAsync();
-                    Client_Token r = new Client_Token();
-                    r.ClientID = App._Client.ClientID;
-                    r.FcmTokens = FCMToken;
-                    r.DevicePlatform = Device_Platform;
-                    await Utils.PostAsync<long>(Constants.URL + "/Update_FCMToken", r, "", "");
+                    Client_Token token = new Client_Token();
+                    token.ClientID = App._Client.ClientID;
+                    token.FcmTokens = FCMToken;
+                    token.DevicePlatform = Device_Platform;
+                    await Utils.PostAsync<long>(Constants.URL + "/Update_FCMToken", token, "", "");
                 }
             }
             catch (Exception ex)

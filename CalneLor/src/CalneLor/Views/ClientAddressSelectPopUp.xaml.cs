@@ -40,11 +40,11 @@ namespace CalneLor.Views
 
             // The constructor cannot await, so loading starts here without waiting and the list
             // stays empty until the request returns.
-            var cmd1 = new Command(async () =>
+            var cmd = new Command(async () =>
             {
                 await this.LoadDataAsync();
             });
-            cmd1.Execute(null);
+            cmd.Execute(null);
         }
 
         async void TapAddNewAddress_Tapped(object sender, EventArgs e)

@@ -8,14 +8,14 @@ namespace CalneLor.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CreditCardPage : ContentPage
     {
-        Models.ApiPaymentRequest _paymentResponse;
+        Models.ApiPaymentRequest _paymentRequest;
         public Models.PaymentResponse PaymentResponse { get; }
-        public CreditCardPage(Models.ApiPaymentRequest paymentResponse)
+        public CreditCardPage(Models.ApiPaymentRequest paymentRequest)
         {
             InitializeComponent();
-            _paymentResponse = paymentResponse;
+            _paymentRequest = paymentRequest;
 
-            string strUrl = new Uri(new Uri(Constants.URL), "/ApiPay/Payment?Payment=").AbsoluteUri + paymentResponse.paymentIDRes +  ";" + paymentResponse.ClientName + ";" + Convert.ToString(paymentResponse.Amount.ToString("0.00"));
+            string strUrl = new Uri(new Uri(Constants.URL), "/ApiPay/Payment?Payment=").AbsoluteUri + paymentRequest.paymentIDRes +  ";" + paymentRequest.ClientName + ";" + paymentRequest.Amount.ToString("0.00");
 
             WebVCard.Source = new UrlWebViewSource { Url = strUrl };
         }
@@ -34,14 +34,14 @@ namespace CalneLor.Views
                     WebVCard.IsVisible = false;
                     WebVCard.Navigating -= WebVCard_Navigating;
 
-                    int CheckStatus = await Utils.GetAsync<int>(string.Format(Constants.URL + "/CheckPayment/{0}/{1}", _paymentResponse.paymentIDRes, _paymentResponse.ClientID));
+                    int CheckStatus = await Utils.GetAsync<int>(string.Format(Constants.URL + "/CheckPayment/{0}/{1}", _paymentRequest.paymentIDRes, _paymentRequest.ClientID));
                     if (CheckStatus == 1)
                     {
-                        Utils.OderH.PaymentID = _paymentResponse.PaymentID;
+                        Utils.OderH.PaymentID = _paymentRequest.PaymentID;
                         Order_Post posting = new Order_Post();
                         posting.OderHObj = Utils.OderH; posting.OderDObj = Utils.OderDObj; posting.OderDAObj = Utils.OderDAObj;
 
-                        long orderID = await Utils.PostAsync<long>(Constants.URL + "/Add_ClientOrder", posting);
+                        await Utils.PostAsync<long>(Constants.URL + "/Add_ClientOrder", posting);
                         Utils.OderDObj.Clear(); Utils.OderDAObj.Clear(); Utils.OderH = new Order_H();
                         await Navigation.PushAsync(new CheckOutCompletePage());
                     }

@@ -42,15 +42,15 @@ namespace CalneLor.Views
             ToolbarItems.Add(bCamera);
             bCamera.Clicked += BCamera_Clicked;
 
-            var stack1 = new StackLayout { Spacing = 0, Children = { lblTitle, txtTitle } };
+            var stkTitle = new StackLayout { Spacing = 0, Children = { lblTitle, txtTitle } };
 
-            var stack2 = new StackLayout { VerticalOptions = LayoutOptions.FillAndExpand, Spacing = 0, Children = { lblDesc, txtDescription } };
+            var stkDescription = new StackLayout { VerticalOptions = LayoutOptions.FillAndExpand, Spacing = 0, Children = { lblDesc, txtDescription } };
 
-            var stack3 = new StackLayout { Spacing = 15, Children = { stack1, stack2 } };
-            var frame1 = new Frame { VerticalOptions = LayoutOptions.FillAndExpand, Padding = 5, CornerRadius = 5, Content = stack3 };
+            var stkFeedback = new StackLayout { Spacing = 15, Children = { stkTitle, stkDescription } };
+            var frmFeedback = new Frame { VerticalOptions = LayoutOptions.FillAndExpand, Padding = 5, CornerRadius = 5, Content = stkFeedback };
             btnSave.Clicked += BtnSave_Clicked;
 
-            Content = new StackLayout { Padding = 5, Spacing = 10, Children = { frame1, btnSave } };
+            Content = new StackLayout { Padding = 5, Spacing = 10, Children = { frmFeedback, btnSave } };
         }
 
         private async void BCamera_Clicked(object sender, EventArgs e)

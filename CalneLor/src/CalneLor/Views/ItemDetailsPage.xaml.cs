@@ -57,7 +57,7 @@ namespace CalneLor.Views
                         await Task.Delay(1);
 
                         StackLayout stkItem = new StackLayout { Padding = 3 };
-                        StackLayout frd = new StackLayout { Orientation = StackOrientation.Horizontal };
+                        StackLayout stkHeader = new StackLayout { Orientation = StackOrientation.Horizontal };
                         StackLayout stkD = new StackLayout();
                         Label lbl = new Label { VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = TextAlignment.Center, FontAttributes = FontAttributes.Bold, Text = App.lang == 1 ? item.Properties_DescF : item.Properties_DescL };
                         ImageButton btnHide = new ImageButton { Source = ImageSource.FromFile("ic_hide.png") };
@@ -80,17 +80,17 @@ namespace CalneLor.Views
                             }
                         };
 
-                        frd.Children.Add(lbl);
-                        frd.Children.Add(btnHide);
+                        stkHeader.Children.Add(lbl);
+                        stkHeader.Children.Add(btnHide);
 
                         // Copy of the group that collects its options; it is what the price
                         // calculation and cart code read, while the UI only holds ids in ClassId.
-                        Properties objx = new Properties();
-                        objx.Properties_DescF = item.Properties_DescF;
-                        objx.Properties_DescL = item.Properties_DescL;
-                        objx.Properties_HID = item.Properties_HID;
-                        objx.Mandatory = item.Mandatory;
-                        foreach (var p in _ObjClass.lstD.Where(t => t.Properties_HID == objx.Properties_HID))
+                        Properties group = new Properties();
+                        group.Properties_DescF = item.Properties_DescF;
+                        group.Properties_DescL = item.Properties_DescL;
+                        group.Properties_HID = item.Properties_HID;
+                        group.Mandatory = item.Mandatory;
+                        foreach (var p in _ObjClass.lstD.Where(t => t.Properties_HID == group.Properties_HID))
                         {
                             // Both a radio button and a check box are created for every option.
                             // Only one is visible, depending on Mandatory: mandatory groups use
@@ -101,16 +101,16 @@ namespace CalneLor.Views
                             // Radio buttons share the group id as GroupName, so checking one
                             // unchecks the others in the same group. That uncheck raises
                             // CheckedChanged with false, which clears the selection flags.
-                            rd.GroupName = objx.Properties_HID.ToString();
+                            rd.GroupName = group.Properties_HID.ToString();
                             // ClassId carries the option id as text; the change handlers match it
                             // against Properties_DID.ToString() to find the option in _ObjClassH.
                             rd.ClassId = p.Properties_DID.ToString();
                             chk.ClassId = p.Properties_DID.ToString();
                             // A zero add-on price shows no text; otherwise it shows, for example,
                             // "(+1.5 SymbolF)".
-                            Label PR = new Label { VerticalOptions = LayoutOptions.Center, VerticalTextAlignment = TextAlignment.Center, Text = p.Additional_Price == 0 ? "" : string.Format("(+{0} {1})", p.Additional_Price, App.lang == 1 ? App._Country.SymbolF : App._Country.SymbolL), HorizontalOptions = LayoutOptions.EndAndExpand, FontSize = 12, TextColor = Color.DimGray };
+                            Label lblPrice = new Label { VerticalOptions = LayoutOptions.Center, VerticalTextAlignment = TextAlignment.Center, Text = p.Additional_Price == 0 ? "" : string.Format("(+{0} {1})", p.Additional_Price, App.lang == 1 ? App._Country.SymbolF : App._Country.SymbolL), HorizontalOptions = LayoutOptions.EndAndExpand, FontSize = 12, TextColor = Color.DimGray };
 
-                            if (objx.Mandatory)
+                            if (group.Mandatory)
                             {
                                 chk.IsVisible = false;
                                 rd.IsVisible = true;
@@ -121,14 +121,14 @@ namespace CalneLor.Views
                                 rd.IsVisible = false;
                             }
 
-                            Label Lname = new Label { VerticalOptions = LayoutOptions.Center, VerticalTextAlignment = TextAlignment.Center, Text = App.lang == 1 ? p.PropertiesD_DescF : p.PropertiesD_DescL, FontSize = 12 };
+                            Label lblName = new Label { VerticalOptions = LayoutOptions.Center, VerticalTextAlignment = TextAlignment.Center, Text = App.lang == 1 ? p.PropertiesD_DescF : p.PropertiesD_DescL, FontSize = 12 };
 
 
                             StackLayout stkp = new StackLayout { Orientation = StackOrientation.Horizontal, Spacing = 3 };
                             stkp.Children.Add(rd);
                             stkp.Children.Add(chk);
-                            stkp.Children.Add(Lname);
-                            stkp.Children.Add(PR);
+                            stkp.Children.Add(lblName);
+                            stkp.Children.Add(lblPrice);
                             stkD.Children.Add(stkp);
 
                             // Tapping anywhere on the option row selects it. Tapping a radio row
@@ -194,13 +194,13 @@ namespace CalneLor.Views
                             chk.CheckedChanged += _Additional_CheckedChanged;
 
                             p.IsVisible = true;
-                            objx.Add(p);
+                            group.Add(p);
                         }
 
-                        stkItem.Children.Add(frd);
+                        stkItem.Children.Add(stkHeader);
                         stkItem.Children.Add(stkD);
                         stkAdditional.Children.Add(stkItem);
-                        _ObjClassH.Add(objx);
+                        _ObjClassH.Add(group);
                     }
                 }
 
@@ -397,14 +397,14 @@ namespace CalneLor.Views
         /// </summary>
         private void _Additional_CheckedChanged(object s, CheckedChangedEventArgs e)
         {
-            CheckBox n1 = (CheckBox)s;
+            CheckBox chk = (CheckBox)s;
             for (int i = 0; i <= _ObjClassH.Count() - 1; i++)
             {
                 for (int index = 0; index <= _ObjClassH.ElementAt(i).Count() - 1; index++)
                 {
 
 
-                    if (_ObjClassH.ElementAt(i).ElementAt(index).Properties_DID.ToString() == n1.ClassId)
+                    if (_ObjClassH.ElementAt(i).ElementAt(index).Properties_DID.ToString() == chk.ClassId)
                     {
                         _ObjClassH.ElementAt(i).ElementAt(index).IsCheckedR = e.Value;
                         _ObjClassH.ElementAt(i).ElementAt(index).IsChecked = e.Value;

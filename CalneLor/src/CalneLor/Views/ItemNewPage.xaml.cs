@@ -93,10 +93,10 @@ namespace CalneLor.Views
                 }
 
 
-                var S = (StackLayout)sender;
+                var cell = (StackLayout)sender;
 
-                VisualStateManager.GoToState(S.Children.ElementAt(1) as BoxView, "Selected");
-                _lastElementSelected = S;
+                VisualStateManager.GoToState(cell.Children.ElementAt(1) as BoxView, "Selected");
+                _lastElementSelected = cell;
 
                 // Title, list source and scroll run later on the main thread, after the finally
                 // below has already cleared IsBusy, so a second tap can start before this one's
@@ -108,13 +108,13 @@ namespace CalneLor.Views
 
                         // The index is re-read from the strip when this runs, not captured at tap
                         // time, so it follows the strip's current children.
-                        var indx = stkReview.Children.IndexOf(S);
+                        var indx = stkReview.Children.IndexOf(cell);
                         Title = (App.lang == 1 ? _lstCategory.ElementAt(indx).CategoryNameF : _lstCategory.ElementAt(indx).CategoryNameL);
                         // The filter is lazy and re-evaluated against _LstItems whenever the list
                         // enumerates it. A null _LstItems (failed load) throws here, inside this
                         // inner catch.
                         lstVItem.ItemsSource = _LstItems.Where(r => r.CategoryID == _lstCategory.ElementAt(indx).CategoryID);
-                        await scrollCategory.ScrollToAsync(S, ScrollToPosition.Center, true);
+                        await scrollCategory.ScrollToAsync(cell, ScrollToPosition.Center, true);
                     }
                     catch (Exception ex)
                     {

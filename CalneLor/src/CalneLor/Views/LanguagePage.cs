@@ -45,9 +45,9 @@ namespace CalneLor.Views
             Title = App.lang == 1 ? "Language" : "اللغة";
             btnAr.Clicked += BtnAr_Clicked;
             btnEn.Clicked += BtnEn_Clicked;
-            var line1 = new StackLayout { Padding = new Thickness(20, 20, 20, 20), Spacing = 30, Children = { lblH2 } };
-            var line2 = new StackLayout { Padding = new Thickness(20), Spacing = 30, VerticalOptions = LayoutOptions.CenterAndExpand, Children = { btnAr, btnEn } };
-            var main = new StackLayout { Children = { line1, line2, imgBottom } };
+            var stkTitle = new StackLayout { Padding = new Thickness(20, 20, 20, 20), Spacing = 30, Children = { lblH2 } };
+            var stkButtons = new StackLayout { Padding = new Thickness(20), Spacing = 30, VerticalOptions = LayoutOptions.CenterAndExpand, Children = { btnAr, btnEn } };
+            var main = new StackLayout { Children = { stkTitle, stkButtons, imgBottom } };
             Content = main;
             // The start offsets must be set before the page appears, or OnAppearing has nothing to
             // animate.

@@ -97,7 +97,7 @@ namespace CalneLor.Views
                             // This return still runs the finally block, so the flyout closes
                             // behind the login modal.
                             await Navigation.PushModalAsync(new NavigationPage(new NewLoginPage()));
-                            return; ;
+                            return;
                         }
                         this.Detail = new NavigationPage(new NewMyOrderPage());
                         break;
@@ -106,7 +106,7 @@ namespace CalneLor.Views
                         if (App._Client == null)
                         {
                             await Navigation.PushModalAsync(new NavigationPage(new NewLoginPage()));
-                            return; ;
+                            return;
                         }
                         this.Detail = new NavigationPage(new BookTablePage());
                         break;
@@ -115,7 +115,7 @@ namespace CalneLor.Views
                         if (App._Client == null)
                         {
                             await Navigation.PushModalAsync(new NavigationPage(new NewLoginPage()));
-                            return; ;
+                            return;
                         }
                         this.Detail = new NavigationPage(new RedeemPage());
                         break;
@@ -128,7 +128,7 @@ namespace CalneLor.Views
                         if (App._Client == null)
                         {
                             await Navigation.PushModalAsync(new NavigationPage(new NewLoginPage()));
-                            return; ;
+                            return;
                         }
                         this.Detail = new NavigationPage(new ProfilePage());
                         break;
@@ -141,7 +141,7 @@ namespace CalneLor.Views
                         if (App._Client == null)
                         {
                             await Navigation.PushModalAsync(new NavigationPage(new NewLoginPage()));
-                            return; ;
+                            return;
                         }
                         this.Detail = new NavigationPage(new FeedbackPage());
                         break;

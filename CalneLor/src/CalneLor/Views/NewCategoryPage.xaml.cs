@@ -16,19 +16,17 @@ namespace CalneLor.Views
 
         private ObservableCollection<Item_Category> _LstCategory;
         private System.Timers.Timer timer;
-        private int Counter;
+        private int BannerCount;
         private ObservableCollection<My_Order_H> lstTrackOrder;
         private Command LoadTrackCommand;
         public NewCategoryPage()
         {
             InitializeComponent();
-            Command loadItemsCommand = null;
             // Both loads start from the constructor without being awaited. The page appears while
             // the data is still arriving.
-            loadItemsCommand = new Command(async () => await LoadData());
+            var loadItemsCommand = new Command(async () => await LoadData());
             loadItemsCommand.Execute(null);
 
-            LoadTrackCommand = null;
             LoadTrackCommand = new Command(async () => await LoadOrderTrackingData());
             LoadTrackCommand.Execute(null);
         }
@@ -59,10 +57,9 @@ namespace CalneLor.Views
                 // latest orders after returning from other pages.
                 LoadTrackCommand.Execute(null);
                 await ScrolV.ScrollToAsync(0, 0, true);
-                var obj = Utils.OderDObj;
                 // The cart badge shows the count of Utils.OderDObj and is refreshed every time the
                 // page appears.
-                var count = obj.Count();
+                var count = Utils.OderDObj.Count();
                 if (this.ToolbarItems.Count > 0)
                 {
                     // "Cart" must match the ClassId on the toolbar item in the XAML.
@@ -120,8 +117,8 @@ namespace CalneLor.Views
                 _LstCategory = await Utils.GetAsync<ObservableCollection<Item_Category>>($"{Constants.URL}/Get_Item_Category/{App._Country.CountryID}");
                 var LstPromtion = await Utils.GetAsync<ObservableCollection<Promotion_Banner>>($"{Constants.URL}/Get_Promotion_Banner/{App._Country.CountryID}");
                 this.lstVBanner.ItemsSource = LstPromtion;
-                // Counter must match the banner count so the timer knows where to wrap.
-                Counter = LstPromtion.Count();
+                // The timer wraps the carousel back to the first banner after BannerCount.
+                BannerCount = LstPromtion.Count();
                 var lstRecommended = await Utils.GetAsync<ObservableCollection<Item_Info>>($"{Constants.URL}/Get_Recommended_Item/{App._Country.CountryID}");
                 lstVv.ItemsSource = _LstCategory;
                 lstRec.ItemsSource = lstRecommended;
@@ -151,7 +148,7 @@ namespace CalneLor.Views
                 {
                     lblName.Text = App.lang == 1 ? "Guest" : "زائر";
                 }
-                // The timer is only created after a successful load, so Counter is already set
+                // The timer is only created after a successful load, so BannerCount is already set
                 // when the first tick arrives. Before that, OnAppearing and OnDisappearing see a
                 // null timer and skip it.
                 timer = new System.Timers.Timer();
@@ -200,10 +197,10 @@ namespace CalneLor.Views
                 {
                     try
                     {
-                        // Counter holds the banner count from the last load. At the last index
-                        // (Counter - 1) the carousel wraps back to 0. With 4 banners, positions
+                        // BannerCount is the number of banners from the last load. At the last index
+                        // (BannerCount - 1) the carousel wraps back to 0. With 4 banners, positions
                         // run 0,1,2,3 and then 0 again.
-                        if (lstVBanner.Position == Counter - 1)
+                        if (lstVBanner.Position == BannerCount - 1)
                         {
                             lstVBanner.Position = 0;
                         }

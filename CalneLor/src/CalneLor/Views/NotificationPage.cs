@@ -10,7 +10,7 @@ namespace CalneLor.Views
 {
     public class NotificationPage : ContentPage
     {
-        CollectionView lstVCategory ;
+        CollectionView lstVPromo ;
          
 
         /// <summary>
@@ -38,8 +38,8 @@ namespace CalneLor.Views
 
                 // Promotions are read into Branch items, and the template binds to their
                 // BranchNameF/BranchNameL fields.
-                var lstBranch = await Utils.GetAsync<List<Branch>>(string.Format(Constants.URL + "/Get_Promo"), "");
-                lstVCategory.ItemsSource = lstBranch;
+                var lstPromo = await Utils.GetAsync<List<Branch>>(string.Format(Constants.URL + "/Get_Promo"), "");
+                lstVPromo.ItemsSource = lstPromo;
             }
             catch (Exception x)
             {
@@ -52,7 +52,7 @@ namespace CalneLor.Views
         public NotificationPage()
         {
 
-            lstVCategory = new CollectionView
+            lstVPromo = new CollectionView
             {
                 ItemsLayout = LinearItemsLayout.Vertical,
 
@@ -65,13 +65,13 @@ namespace CalneLor.Views
                     // value selects the L fields and Arabic text. It is read once, when a row is
                     // built.
                     lblName.SetBinding(Label.TextProperty, App.lang == 1 ? "BranchNameF" : "BranchNameL");
-                    var lblinfo = new StackLayout() { Spacing = 8, VerticalOptions = LayoutOptions.StartAndExpand, Children = { lblName } };
+                    var stkInfo = new StackLayout() { Spacing = 8, VerticalOptions = LayoutOptions.StartAndExpand, Children = { lblName } };
 
                     var stackBase = new StackLayout
                     {
                         Padding = 10,
                         Spacing = 20,
-                        Children = { lblinfo },
+                        Children = { stkInfo },
                     };
 
                     var framebase = new Frame
@@ -98,7 +98,7 @@ namespace CalneLor.Views
 
             Content = new StackLayout
             {
-                Children = { lstVCategory }
+                Children = { lstVPromo }
             };
 
         }

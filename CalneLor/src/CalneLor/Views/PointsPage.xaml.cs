@@ -29,20 +29,20 @@ namespace CalneLor.Views
 				// totals throw.
 				using (UserDialogs.Instance.Loading())
 				{
-					List<Client_Point> ls = await Utils.GetAsync<List<Client_Point>>(string.Format(Constants.URL + "/Get_Client_Point/{0}", App._Client.ClientID));
+					List<Client_Point> lstPoint = await Utils.GetAsync<List<Client_Point>>(string.Format(Constants.URL + "/Get_Client_Point/{0}", App._Client.ClientID));
 
 					// The list shows every record except redemptions. It is bound to a lazy query,
 					// so the filter runs again each time the view enumerates it.
-					lstReg.ItemsSource = ls.Where(t => t.PointTypeID != ((int)REWARD_TYPE.REWARD_REDEEM).ToString());
+					lstReg.ItemsSource = lstPoint.Where(t => t.PointTypeID != ((int)REWARD_TYPE.REWARD_REDEEM).ToString());
 
 					// PointTypeID is compared as text, so the enum's integer value is turned into
 					// a string to match.
-					var RedeemedPoint = ls.Where(r => r.PointTypeID == ((int)REWARD_TYPE.REWARD_REDEEM).ToString()).Sum(r => r.Points);
+					var RedeemedPoint = lstPoint.Where(r => r.PointTypeID == ((int)REWARD_TYPE.REWARD_REDEEM).ToString()).Sum(r => r.Points);
 					// Expiry is checked against local device time at load, so an entry drops into
 					// Expired only on a later reload. Only purchase records, the ones the balance
 					// adds, are counted as expired.
-					var ExpiredPoints = ls.Where(r => r.ExpiryDate < DateTime.Now && r.PointTypeID == ((int)REWARD_TYPE.REWARD_PURCHASED).ToString()).Sum(r => r.Points);
-					var OrderTotal = (ls.Where(r => r.PointTypeID == ((int)REWARD_TYPE.REWARD_PURCHASED).ToString()).Sum(r => r.Points));
+					var ExpiredPoints = lstPoint.Where(r => r.ExpiryDate < DateTime.Now && r.PointTypeID == ((int)REWARD_TYPE.REWARD_PURCHASED).ToString()).Sum(r => r.Points);
+					var OrderTotal = (lstPoint.Where(r => r.PointTypeID == ((int)REWARD_TYPE.REWARD_PURCHASED).ToString()).Sum(r => r.Points));
 					// Balance is purchased points minus redeemed and expired points, e.g. 500 -
 					// (120 + 80) = 300.
 					var MyPoint = OrderTotal - (RedeemedPoint + ExpiredPoints);
@@ -74,13 +74,13 @@ namespace CalneLor.Views
 				SelectionMode = SelectionMode.None,
 				ItemTemplate = new DataTemplate(() =>
 				{
-					Label lblConfirmedRooms = new Label();
-					Label lblConfirmedDate = new Label();
+					Label lblExpiryDate = new Label();
+					Label lblDate = new Label();
 					Label lblTotal = new Label() { FontAttributes = FontAttributes.Bold };
 
 					// {0:d} formats a short date in the device's current culture.
-					lblConfirmedDate.SetBinding(Label.TextProperty, "TS", stringFormat: App.lang == 1 ? "Date {0:d}" : "التاريخ {0:d}");
-					lblConfirmedRooms.SetBinding(Label.TextProperty, "ExpiryDate", stringFormat: App.lang == 1 ? "Expiry date {0:d}" : "تاريخ الانتهاء {0:d}");
+					lblDate.SetBinding(Label.TextProperty, "TS", stringFormat: App.lang == 1 ? "Date {0:d}" : "التاريخ {0:d}");
+					lblExpiryDate.SetBinding(Label.TextProperty, "ExpiryDate", stringFormat: App.lang == 1 ? "Expiry date {0:d}" : "تاريخ الانتهاء {0:d}");
 					lblTotal.SetBinding(Label.TextProperty, "Points", stringFormat: "+ {0}");
 
 					return new StackLayout
@@ -89,15 +89,15 @@ namespace CalneLor.Views
 						Orientation = StackOrientation.Vertical,
 						Children = {
 							lblTotal,
-							lblConfirmedDate,
-							lblConfirmedRooms,
+							lblDate,
+							lblExpiryDate,
 						}
 					};
 				})
 			};
 			this.lstReg = lst;
 
-			var GrandTotalRedeemed = new StackLayout()
+			var GrandTotalPoint = new StackLayout()
 			{
 				HorizontalOptions = LayoutOptions.CenterAndExpand,
 				Orientation = StackOrientation.Horizontal,
@@ -110,7 +110,7 @@ namespace CalneLor.Views
                     },lblMypoint}
 			};
 			var InfoStackRedeemed = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, Children = { new Label() { Text = App.lang == 1 ? "Redeemed" : "مستبدلات", HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center }, lblRedemmedNum } };
-			var InfoStackConfirmed = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, Children = { new Label() { Text = App.lang == 1 ? "Orders" : "طلباتي", HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center }, lblOrderNum } };
+			var InfoStackOrders = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, Children = { new Label() { Text = App.lang == 1 ? "Orders" : "طلباتي", HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center }, lblOrderNum } };
 			var InfoStackExpired = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, Children = { new Label() { Text = App.lang == 1 ? "Expired" : "منتهي", HorizontalTextAlignment = TextAlignment.Center, VerticalTextAlignment = TextAlignment.Center }, lblExpiredNum } };
 
 			var layout = new StackLayout
@@ -123,14 +123,14 @@ namespace CalneLor.Views
                           Padding = 3,
 						  Orientation= StackOrientation.Vertical,
 						  HorizontalOptions = LayoutOptions.FillAndExpand,
-						 Children = {img,GrandTotalRedeemed}}, 
+						 Children = {img,GrandTotalPoint}}, 
 					 new StackLayout 
 					 {
 						 Orientation = StackOrientation.Horizontal , Margin=5, Padding = 10,	HorizontalOptions = LayoutOptions.FillAndExpand,
 						 Children = {
 							InfoStackRedeemed,
 							new BoxView { VerticalOptions = LayoutOptions.FillAndExpand, WidthRequest = 1, BackgroundColor = Color.Gray },
-							InfoStackConfirmed,
+							InfoStackOrders,
 							new BoxView { VerticalOptions = LayoutOptions.FillAndExpand, WidthRequest = 1, BackgroundColor = Color.Gray },
 							InfoStackExpired}},
 					lst

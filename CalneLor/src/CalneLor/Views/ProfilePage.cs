@@ -80,10 +80,10 @@ namespace CalneLor.Views
 				{
 					using (Acr.UserDialogs.UserDialogs.Instance.Loading(null, null, null))
 					{
-						var v = await Utils.GetAsync<int>(
+						var result = await Utils.GetAsync<int>(
 									string.Format(Constants.URL + "/Delete_ClientAccount/{0}", App._Client.ClientID), "");
 						// A result of 0 or less is a refused delete; the account stays on the phone.
-						if (v <= 0)
+						if (result <= 0)
 						{
 							await DisplayAlert("DALTENOR", (App.lang == 1) ? "not completed" : "لم تتم العملية", "OK");
 							return;
@@ -271,8 +271,8 @@ namespace CalneLor.Views
 				App._Client = cl;
 				App._Country = pkCountry.SelectedItem as Country;
 				Xamarin.Essentials.Preferences.Set("CountryID", App._Country.CountryID);
-				string clittentInfo = Newtonsoft.Json.JsonConvert.SerializeObject(cl);
-				Application.Current.Properties["ClientInfo"] = clittentInfo;
+				string clientInfo = Newtonsoft.Json.JsonConvert.SerializeObject(cl);
+				Application.Current.Properties["ClientInfo"] = clientInfo;
 				await Application.Current.SavePropertiesAsync();
 				Application.Current.MainPage = new MainPage();
 			}

@@ -115,9 +115,9 @@ namespace CalneLor.Views
                 grid.Children.Add(btn, 0, 0);
                 grid.Children.Add(lblPoint, 0, 1);
 
-                var pancake = new Frame { Margin = new Thickness(2, 7, 2, 7), Padding = 0, IsClippedToBounds = true, Content = grid, CornerRadius = 5f };
+                var frame = new Frame { Margin = new Thickness(2, 7, 2, 7), Padding = 0, IsClippedToBounds = true, Content = grid, CornerRadius = 5f };
 
-                return new StackLayout { Padding = 0, Children = { pancake } };
+                return new StackLayout { Padding = 0, Children = { frame } };
             }) };
 
             On<iOS>().SetUseSafeArea(true);
@@ -201,7 +201,7 @@ namespace CalneLor.Views
                             PointAmount = selectedVoucher.PointAmount,
                             VoucherID = selectedVoucher.VoucherID,
                         };
-                        var stProductJson = await Utils.PostAsync<long>(Constants.URL + "/Add_Voucher_client", _Voucher_client, "", "");
+                        await Utils.PostAsync<long>(Constants.URL + "/Add_Voucher_client", _Voucher_client, "", "");
                         // After the redemption post completes, the page closes and returns home,
                         // as its back button does (it is the root of its navigation page).
                         MessagingCenter.Send(this as ContentPage, "LoadHome");

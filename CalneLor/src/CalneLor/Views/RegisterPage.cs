@@ -90,14 +90,14 @@ namespace CalneLor.Views
 
             // Years run newest first, from 10 to 90 years back, so 81 entries. In 2024 that is
             // 2014 down to 1934.
-            var dt = DateTime.Now.Year - 10;
+            var latest = DateTime.Now.Year - 10;
             var start = DateTime.Now.Year - 90;
-            for (var i = dt; i >= start; i--)
+            for (var i = latest; i >= start; i--)
                 pkYear.Items.Add(i.ToString());
             var cul = CultureInfo.GetCultureInfo(App.lang == 1 ? "en" : "ar");
             // MonthNames has 13 entries, the last one empty; the picker takes the first 12.
-            string[] nums = cul.DateTimeFormat.MonthNames;
-            foreach (var m in nums.Take(12))
+            string[] monthNames = cul.DateTimeFormat.MonthNames;
+            foreach (var m in monthNames.Take(12))
                 pkMonth.Items.Add(m);
             pkYear.SelectedIndexChanged += PkYear_SelectedIndexChanged;
             pkMonth.SelectedIndexChanged += PkMonth_SelectedIndexChanged;
@@ -231,8 +231,7 @@ namespace CalneLor.Views
                     obj.CountryID = (pkCountry.SelectedItem as Country).CountryID;
                     // The service returns the new client id, which is copied onto the object
                     // before it is cached and saved.
-                    var _IntClientID = await Utils.PostAsync<int>(Constants.URL + "/ADD_Client_Info", obj);
-                    obj.ClientID = _IntClientID;
+                    obj.ClientID = await Utils.PostAsync<int>(Constants.URL + "/ADD_Client_Info", obj);
                     App._Client = obj;
                     var serializedObject = JsonConvert.SerializeObject(obj, Utils._serializerSettings);
 

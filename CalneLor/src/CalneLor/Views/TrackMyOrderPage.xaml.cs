@@ -38,14 +38,14 @@ namespace CalneLor.Views
                     // before the new card's underline is shown.
                     VisualStateManager.GoToState(_lastElementSelected.Children.ElementAt(1) as BoxView, "UnSelected");
                 }
-                var grdStatus = (StackLayout)sender;
-                VisualStateManager.GoToState(grdStatus.Children.ElementAt(1) as BoxView, "Selected");
-                _lastElementSelected = grdStatus;
+                var orderCard = (StackLayout)sender;
+                VisualStateManager.GoToState(orderCard.Children.ElementAt(1) as BoxView, "Selected");
+                _lastElementSelected = orderCard;
 
 
                 // Only a tapped order card has an order as its binding context; a card with any
                 // other context still gets underlined but the stage rows are left as they were.
-                if (grdStatus.BindingContext is My_Order_H objOrderHead)
+                if (orderCard.BindingContext is My_Order_H objOrderHead)
                 {
                     var lstStatus = await Utils.GetAsync<ObservableCollection<Order_StatusTracking>>($"{Constants.URL}/Get_OrderTracking_Status/{objOrderHead.OrderID}", "");
 

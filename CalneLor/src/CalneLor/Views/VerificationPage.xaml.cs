@@ -16,14 +16,14 @@ namespace CalneLor.Views
         Label lblH;
         ImageButton imgBack;
         Image imgBottom;
-        Entry txtPINDigit1;
+        Entry txtPIN;
         Button BtnVerify;
         Button BtnResend;
         Label lblTimer;
         int hour;
         int mins;
         int counter;
-        int _ClientID;
+        int _VerificationID;
         /// <summary>
         /// Counts down once per second from 00:02:00. The tick stops and Resend is enabled once all
         /// three fields reach zero.
@@ -72,9 +72,9 @@ namespace CalneLor.Views
             });
         }
         /// <summary>
-        /// ClientID is sent back with the code when verifying.
+        /// The verification id is sent back, as ClientID, with the code when verifying.
         /// </summary>
-        public VerificationPage(int ClientID)
+        public VerificationPage(int VerificationID)
         {
             lblH = new Label()
             {
@@ -101,7 +101,7 @@ namespace CalneLor.Views
                 VerticalOptions = LayoutOptions.EndAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            txtPINDigit1 = new Entry
+            txtPIN = new Entry
             {
                 Placeholder = "-   -   -   -   -",
                 MaxLength = 5,
@@ -131,8 +131,7 @@ namespace CalneLor.Views
             NavigationPage.SetHasNavigationBar(this, false);
             // Keeps the layout clear of the notch and home indicator on iOS.
             Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<iOS>(), true);
-            _ClientID = -1;
-            _ClientID = ClientID;
+            _VerificationID = VerificationID;
             imgBack.Clicked += ImgBack_Clicked;
 
             // The countdown starts as soon as the page is built, not when it appears, so Resend
@@ -168,7 +167,7 @@ namespace CalneLor.Views
                                 VerticalOptions=LayoutOptions.Center,
                                 TextColor=Color.Black
                         },
-                        txtPINDigit1,
+                        txtPIN,
                         new Label{
                             Text =  App.lang==1?"Enter 5-Digits Code":"ادخل رمز التحقق المكون من 5 خانات",
                             HorizontalOptions=LayoutOptions.Center,
@@ -224,7 +223,7 @@ namespace CalneLor.Views
                         };
                         // The returned value is not checked. The success message is shown whenever
                         // the call does not throw.
-                        int r = await Utils.PostAsync<int>(Constants.URL + "/Add_Client_Verification", newPINRequest, "", "");
+                        await Utils.PostAsync<int>(Constants.URL + "/Add_Client_Verification", newPINRequest, "", "");
                     }
                     await DisplayAlert(" ", App.lang == 1 ? "Verification code sent to your mobile" : "تم اعادة ارسال رمز التفعيل الى هاتفك", "OK");
                 }
@@ -281,7 +280,7 @@ namespace CalneLor.Views
 
                     // Only empty or whitespace input is caught here. Non-digit text makes
                     // Convert.ToInt32 throw, and the catch below shows that as an error alert.
-                    if (string.IsNullOrWhiteSpace(txtPINDigit1.Text))
+                    if (string.IsNullOrWhiteSpace(txtPIN.Text))
                     {
                         await DisplayAlert("Sample Diner", App.lang==1?"Enter Verification Code":"ادخل رمز التحقق", "OK");
                         return;
@@ -290,8 +289,8 @@ namespace CalneLor.Views
                     {
                         var requestPin = new Client_Verification()
                         {
-                            ClientID = _ClientID,
-                            VerficationCode = Convert.ToInt32(txtPINDigit1.Text)
+                            ClientID = _VerificationID,
+                            VerficationCode = Convert.ToInt32(txtPIN.Text)
                         };
 
                         int r = await Utils.PostAsync<int>(Constants.URL + "/Update_Client_Verification", requestPin, "", "");
