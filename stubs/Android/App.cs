@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Linq;
 using Android.Graphics;
 using Android.OS;
@@ -63,7 +62,7 @@ namespace Android.Content
             {
                 var dir = Environment.GetEnvironmentVariable("CALNELOR_STORAGE") ?? "phone-storage";
                 Directory.CreateDirectory(dir);
-                return new Java.IO.File(System.IO.Path.GetFullPath(dir));
+                return new Java.IO.File(Path.GetFullPath(dir));
             }
         }
 
@@ -210,7 +209,7 @@ namespace Android.Views
             string Name(string kind, int value) => assembly.GetTypes().Where(t => t.Name == kind && t.DeclaringType?.Name == "Resource")
                 .SelectMany(t => t.GetFields()).First(f => (int)f.GetRawConstantValue() == value).Name;
             int Id(string name) => (int)assembly.GetTypes().First(t => t.Name == "Id" && t.DeclaringType?.Name == "Resource").GetField(name).GetRawConstantValue();
-            var file = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(assembly.Location), "Resources", "layout", Name("Layout", resource) + ".xml");
+            var file = Path.Combine(Path.GetDirectoryName(assembly.Location), "Resources", "layout", Name("Layout", resource) + ".xml");
             XNamespace android = "http://schemas.android.com/apk/res/android";
             View Create(XElement e)
             {

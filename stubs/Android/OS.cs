@@ -31,9 +31,6 @@ namespace Android.OS
         public static Looper MainLooper { get; private set; }
         public Thread Thread { get; private set; }
 
-        /// <summary>Milliseconds since the looper started, moved on by Advance.</summary>
-        public long UptimeMillis { get { lock (queue) return clock.ElapsedMilliseconds + offset; } }
-
         public static Looper MyLooper() => current;
 
         public static void PrepareMainLooper()
@@ -78,9 +75,8 @@ namespace Android.OS
             lock (queue)
             {
                 var due = clock.ElapsedMilliseconds + offset + Math.Max(0, delay);
-                var item = (due, seq++, action);
                 var i = queue.FindIndex(q => q.due > due);
-                queue.Insert(i < 0 ? queue.Count : i, item);
+                queue.Insert(i < 0 ? queue.Count : i, (due, seq++, action));
                 Monitor.PulseAll(queue);
             }
         }

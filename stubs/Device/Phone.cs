@@ -13,7 +13,6 @@ using System.Net.Http;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using Android.App;
 using Android.OS;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
@@ -54,8 +53,6 @@ namespace CalneLor.Device
             phone.WaitIdle();
             return phone;
         }
-
-        public FormsAppCompatActivity Activity => activity;
 
         /// <summary>Ends the app's process: its main thread stops.</summary>
         public void Stop()

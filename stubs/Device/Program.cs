@@ -24,9 +24,9 @@ namespace CalneLor.Device
                     lock (gate)
                     {
                         phone.WaitIdle();
-                        var now = phone.Signature();
-                        if (now == shown) continue;
-                        shown = now;
+                        var current = phone.Signature();
+                        if (current == shown) continue;
+                        shown = current;
                         Console.WriteLine("-- the screen changed --");
                         Console.WriteLine(phone.Screen());
                     }

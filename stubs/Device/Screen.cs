@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Android.Graphics;
-using Android.Graphics.Drawables;
 using LayoutDirection = Android.Views.LayoutDirection;
 using StatusBarVisibility = Android.Views.StatusBarVisibility;
 using Rg.Plugins.Popup.Services;
@@ -53,7 +52,7 @@ namespace CalneLor.Device
                     lines.Add(new Line(null, $"(( {loading}... ))", 0));
             foreach (var dialog in activity.Dialogs)
             {
-                if (dialog is Xamarin.Forms.Internals.AlertArguments alert)
+                if (dialog is AlertArguments alert)
                     lines.Add(new Line(dialog, $"ALERT {alert.Title}: {alert.Message} {Buttons(alert.Accept, alert.Cancel)}", 0));
                 else if (dialog is ActionSheetArguments sheet)
                     lines.Add(new Line(dialog, $"ACTION SHEET {sheet.Title}: {Buttons(sheet.Buttons.Concat(new[] { sheet.Destruction, sheet.Cancel }).ToArray())}", 0));
@@ -169,7 +168,7 @@ namespace CalneLor.Device
                     var browser = Platform.GetRenderer(web) as WebViewRenderer;
                     Add(lines, web, $"web page {browser?.Url}", depth, opacity);
                     foreach (var link in browser?.Links ?? new List<(string, string)>())
-                        Add(lines, link.Item2, $"  link \"{link.Item1}\" -> {link.Item2}", depth, opacity);
+                        Add(lines, link.Url, $"  link \"{link.Text}\" -> {link.Url}", depth, opacity);
                     return;
                 case CarouselView carousel:
                     var slides = (Platform.GetRenderer(carousel) as ItemsViewRenderer)?.Rows ?? Array.Empty<View>();
@@ -181,7 +180,7 @@ namespace CalneLor.Device
                 case ItemsView items:
                     foreach (var row in (Platform.GetRenderer(items) as ItemsViewRenderer)?.Rows ?? Array.Empty<View>())
                     {
-                        var selected = items is SelectableItemsView s2 && s2.SelectedItem != null && Equals(s2.SelectedItem, row.BindingContext);
+                        var selected = items is SelectableItemsView selectable && selectable.SelectedItem != null && Equals(selectable.SelectedItem, row.BindingContext);
                         Add(lines, row, selected ? "* row (selected)" : "* row", depth, opacity);
                         DrawView(row, lines, frames, depth + 1, opacity);
                     }

@@ -23,7 +23,7 @@ public static class ServiceHost
         return app;
     }
 
-    static IResult J(object? o) => Results.Text(JsonConvert.SerializeObject(o, Store.Json), "application/json; charset=utf-8");
+    static IResult Json(object? o) => Results.Text(JsonConvert.SerializeObject(o, Store.Json), "application/json; charset=utf-8");
 
     /// <summary>The posted JSON, or null when there is none or it does not parse.</summary>
     static async Task<T?> Body<T>(HttpRequest r) where T : class
@@ -40,8 +40,8 @@ public static class ServiceHost
     static void MapService(RouteGroupBuilder api, Store db)
     {
         var d = db.Data;
-        IResult Read(Func<State, object?> f) => db.Read(s => J(f(s)));
-        IResult Write(Func<State, object?> f) => db.Write(s => J(f(s)));
+        IResult Read(Func<State, object?> f) => db.Read(s => Json(f(s)));
+        IResult Write(Func<State, object?> f) => db.Write(s => Json(f(s)));
         void Post<T>(string op, Func<State, T, object?> f) where T : class => api.MapPost("/" + op, async (HttpRequest r) =>
             await Body<T>(r) is { } body ? Write(s => f(s, body)) : Results.Text("JSON body expected", statusCode: 400));
         OrderStatus Status(int id) => d.Statuses.First(x => x.StatusID == id);
@@ -62,7 +62,7 @@ public static class ServiceHost
             => s.Orders.Where(h => h.ClientID == client && h.StatusID < belowStatus).OrderByDescending(h => h.OrderID).Select(h => MyOrder(s, h));
 
         // Sign in and profile
-        api.MapGet("/Get_Country", () => J(d.Countries));
+        api.MapGet("/Get_Country", () => Json(d.Countries));
         Post<Client_Verification>("Add_Client_Verification", (s, v) =>
         {
             v.ClientID = (int)s.Next("verification", 1);
@@ -102,15 +102,15 @@ public static class ServiceHost
 
         // Menu
         api.MapGet("/Get_Item_Category/{country:int}", (int country) =>
-            J(d.Categories.Where(c => c.CountryID == country).Select(c => new { c.CategoryID, c.CategoryNameF, c.CategoryNameL, c.ImgUrl })));
-        api.MapGet("/Get_Promotion_Banner/{country:int}", (int country) => J(d.Banners.Where(b => b.CountryID == country)));
+            Json(d.Categories.Where(c => c.CountryID == country).Select(c => new { c.CategoryID, c.CategoryNameF, c.CategoryNameL, c.ImgUrl })));
+        api.MapGet("/Get_Promotion_Banner/{country:int}", (int country) => Json(d.Banners.Where(b => b.CountryID == country)));
         api.MapGet("/Get_Recommended_Item/{country:int}", (int country) =>
-            J(d.Items.Where(i => i.Recommended && d.Categories.Any(c => c.CategoryID == i.CategoryID && c.CountryID == country)).Select(Item)));
-        api.MapGet("/Get_Item_Info", () => J(d.Items.Select(Item)));
+            Json(d.Items.Where(i => i.Recommended && d.Categories.Any(c => c.CategoryID == i.CategoryID && c.CountryID == country)).Select(Item)));
+        api.MapGet("/Get_Item_Info", () => Json(d.Items.Select(Item)));
         api.MapGet("/Get_Class_Properties/{classId:int}", (int classId) =>
         {
             var groups = d.Classes.FirstOrDefault(c => c.ClassID == classId)?.Groups ?? new();
-            return J(new
+            return Json(new
             {
                 lstH = groups.Select(g => new { g.Properties_HID, ClassID = classId, g.Properties_DescL, g.Properties_DescF, g.Mandatory }),
                 lstD = groups.SelectMany(g => g.Options.Select(o => new { g.Properties_HID, o.Properties_DID, o.PropertiesD_DescL, o.PropertiesD_DescF, o.Additional_Price, g.Mandatory }))
@@ -128,20 +128,20 @@ public static class ServiceHost
             s.Addresses.Add(a);
             return a.ClientAddressID;
         });
-        api.MapGet("/Get_All_Address_Info/{country:int}", (int country) => J(d.Areas.Where(a => a.CountryID == country)
+        api.MapGet("/Get_All_Address_Info/{country:int}", (int country) => Json(d.Areas.Where(a => a.CountryID == country)
             .Select(a => new { a.AddressID, a.AddressNameL, a.AddressNameF, a.ParentID, a.DeliveryFees, a.IsActive })));
-        api.MapGet("/Get_BranchByCountry/{country:int}", (int country) => J(d.Branches.Where(b => b.CountryID == country).Select(b => new
+        api.MapGet("/Get_BranchByCountry/{country:int}", (int country) => Json(d.Branches.Where(b => b.CountryID == country).Select(b => new
         {
             b.BranchID, b.BranchNameL, b.BranchNameF, b.BranchShortName, b.Telephone1, b.Telephone2, b.Address1, b.Address2, b.ImagePath,
             b.Longitude, b.Latitude, FromOpenHour = Hours(b).From, ToOpenHour = Hours(b).To
         })));
         api.MapGet("/Get_BranchOpenHour/{branch:int}", (int branch) =>
-            J(d.Branches.Where(b => b.BranchID == branch).Select(b => new { FromOpenHour = Hours(b).From, ToOpenHour = Hours(b).To })));
-        api.MapGet("/Get_RushHour", () => J(d.RushHours));
-        api.MapGet("/Get_Promo", () => J(d.Notifications));
+            Json(d.Branches.Where(b => b.BranchID == branch).Select(b => new { FromOpenHour = Hours(b).From, ToOpenHour = Hours(b).To })));
+        api.MapGet("/Get_RushHour", () => Json(d.RushHours));
+        api.MapGet("/Get_Promo", () => Json(d.Notifications));
 
         // Loyalty
-        api.MapGet("/Get_Voucher_info", () => J(d.Vouchers));
+        api.MapGet("/Get_Voucher_info", () => Json(d.Vouchers));
         api.MapGet("/Get_Voucher_infoByClient/{client:long}", (long client) => Read(s => s.Vouchers.Where(v => v.ClientID == client && v.OrderID == 0)
             .Select(v => d.Vouchers.FirstOrDefault(x => x.VoucherID == v.VoucherID)).OfType<Voucher_info>()));
         Post<Voucher_client>("Add_Voucher_client", (s, v) =>
@@ -157,7 +157,7 @@ public static class ServiceHost
         api.MapGet("/Get_Client_Point/{client:long}", (long client) =>
             Read(s => s.Points.Where(p => p.ClientID == client).Select(p => new { p.PointTypeID, p.Points, p.TS, p.ExpiryDate })));
         api.MapGet("/Get_PromoCode_info/{code}/{client}", (string code) =>
-            J(d.PromoCodes.Where(p => string.Equals(p.PromoCode, code, StringComparison.OrdinalIgnoreCase))));
+            Json(d.PromoCodes.Where(p => string.Equals(p.PromoCode, code, StringComparison.OrdinalIgnoreCase))));
 
         // Orders
         Post<Order_Post>("Add_ClientOrder", (s, o) =>

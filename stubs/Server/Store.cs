@@ -77,9 +77,9 @@ public class State
     /// <summary>Order points less redeemed points less expired order points.</summary>
     public decimal Balance(long client)
     {
-        var p = Points.Where(x => x.ClientID == client).ToList();
-        return p.Where(x => x.PointTypeID == "2").Sum(x => x.Points)
-            - (p.Where(x => x.PointTypeID == "7").Sum(x => x.Points) + p.Where(x => x.ExpiryDate < DateTime.Now && x.PointTypeID == "2").Sum(x => x.Points));
+        var clientPoints = Points.Where(x => x.ClientID == client).ToList();
+        return clientPoints.Where(x => x.PointTypeID == "2").Sum(x => x.Points)
+            - (clientPoints.Where(x => x.PointTypeID == "7").Sum(x => x.Points) + clientPoints.Where(x => x.ExpiryDate < DateTime.Now && x.PointTypeID == "2").Sum(x => x.Points));
     }
 }
 

@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Android.OS;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using AndroidX.AppCompat.App;
@@ -139,15 +138,15 @@ namespace Xamarin.Forms.Platform.Android
                 return Task.FromResult(page);
             }
 
-            static Exception Global() => new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
-            public void InsertPageBefore(Page page, Page before) => throw Global();
-            public Task<Page> PopAsync() => throw Global();
-            public Task<Page> PopAsync(bool animated) => throw Global();
-            public Task PopToRootAsync() => throw Global();
-            public Task PopToRootAsync(bool animated) => throw Global();
-            public Task PushAsync(Page page) => throw Global();
-            public Task PushAsync(Page page, bool animated) => throw Global();
-            public void RemovePage(Page page) => throw Global();
+            static Exception NotSupportedGlobally() => new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
+            public void InsertPageBefore(Page page, Page before) => throw NotSupportedGlobally();
+            public Task<Page> PopAsync() => throw NotSupportedGlobally();
+            public Task<Page> PopAsync(bool animated) => throw NotSupportedGlobally();
+            public Task PopToRootAsync() => throw NotSupportedGlobally();
+            public Task PopToRootAsync(bool animated) => throw NotSupportedGlobally();
+            public Task PushAsync(Page page) => throw NotSupportedGlobally();
+            public Task PushAsync(Page page, bool animated) => throw NotSupportedGlobally();
+            public void RemovePage(Page page) => throw NotSupportedGlobally();
         }
     }
 }

@@ -1,10 +1,9 @@
-// Stand-in for Xamarin.Forms' Android platform (no Android here): renderers are made for the
+// Stand-in for Xamarin.Forms' Android platform (no Android here): renderers are rowsByItem for the
 // elements they are registered for (ExportRenderer), the project's own among them. Frames and
 // navigation pages get overridable renderers; scroll views answer their scroll requests; items
 // views and list views build their rows from their templates; web views load their address and
 // follow links.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -91,11 +90,11 @@ namespace Xamarin.Forms.Platform.Android
         }
     }
 
-    /// <summary>Collection and carousel views: one row a data item, made from the item template.</summary>
+    /// <summary>Collection and carousel views: one row a data item, rowsByItem from the item template.</summary>
     public class ItemsViewRenderer : IVisualElementRenderer, IRowsRenderer
     {
         readonly Context context;
-        readonly Dictionary<object, View> made = new Dictionary<object, View>(ReferenceEqualityComparer.Instance);
+        readonly Dictionary<object, View> rowsByItem = new Dictionary<object, View>(ReferenceEqualityComparer.Instance);
         object source, template;
 
         public ItemsViewRenderer(Context context) { this.context = context; }
@@ -109,21 +108,21 @@ namespace Xamarin.Forms.Platform.Android
                 var view = (ItemsView)Element;
                 if (view.ItemsSource != source || view.ItemTemplate != template)
                 {
-                    made.Clear();
+                    rowsByItem.Clear();
                     source = view.ItemsSource;
                     template = view.ItemTemplate;
                 }
                 var rows = new List<View>();
                 foreach (var item in view.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>())
                 {
-                    if (!made.TryGetValue(item, out var row))
+                    if (!rowsByItem.TryGetValue(item, out var row))
                     {
                         var chosen = view.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, view) : view.ItemTemplate;
                         var content = chosen?.CreateContent();
                         row = content as View ?? (content as ViewCell)?.View ?? new Label { Text = item.ToString() };
                         row.BindingContext = item;
                         row.Parent = view;
-                        made[item] = row;
+                        rowsByItem[item] = row;
                         Platform.Attach(row, context);
                     }
                     rows.Add(row);
