@@ -27,7 +27,7 @@ namespace CalneLor.Tests
                 phone.Do("tap " + item);
                 Assert.Contains("[Next]", phone.WaitFor("\"Skip\""));
                 phone.Do("tap Skip");
-                Assert.Contains("= Our Branches", phone.WaitFor("= Our Branches"));
+                phone.WaitFor("= Our Branches");
             }
             phone.Do("menu");
             phone.Do("tap My Profile");

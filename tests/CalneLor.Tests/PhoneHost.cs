@@ -25,9 +25,8 @@ namespace CalneLor.Tests
         {
             Storage = storage ?? Directory.CreateTempSubdirectory("phone").FullName;
             Environment.SetEnvironmentVariable("CALNELOR_STORAGE", Storage);
-            var context = new ProcessContext();
-            Context = context;
-            type = context.LoadFromAssemblyName(new AssemblyName("Device")).GetType("CalneLor.Device.Phone");
+            Context = new ProcessContext();
+            type = Context.LoadFromAssemblyName(new AssemblyName("Device")).GetType("CalneLor.Device.Phone");
             phone = type.GetMethod("Start").Invoke(null, null);
         }
 

@@ -1,4 +1,3 @@
-using System.IO;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -42,7 +41,7 @@ namespace CalneLor.Tests
 
             phone.Do("menu");
             phone.Do("tap My Profile");
-            var account = ServiceState.Of(s => { var c = s.Clients.Find(c => c.ClientID == clientId); s.Clients.Remove(c); return c; });
+            var account = ServiceState.Of(s => { var c = s.Clients.Find(x => x.ClientID == clientId); s.Clients.Remove(c); return c; });
             phone.Do("tap Delete My Account");
             Assert.Contains("ALERT DALTENOR: not completed", phone.Do("answer Yes"));
             phone.Do("answer OK");

@@ -1,5 +1,4 @@
 using System.Linq;
-using CalneLor.Server;
 using Xunit;
 
 namespace CalneLor.Tests
