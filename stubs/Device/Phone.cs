@@ -353,9 +353,11 @@ namespace CalneLor.Device
                 if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref requests);
                 else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
                 {
+                    // An answer with a body stays under way until the body is read, so that the wait
+                    // for idle cannot end while the answer is still on its way to the main thread.
                     if (e.Value.GetType().GetProperty("Response")?.GetValue(e.Value) is HttpResponseMessage response && response.Content != null)
                         response.Content = new Arriving(response.Content, phone.looper);
-                    Interlocked.Decrement(ref requests);
+                    else Interlocked.Decrement(ref requests);
                 }
             }
             public void OnCompleted() { }
@@ -370,6 +372,7 @@ namespace CalneLor.Device
         {
             readonly HttpContent body;
             readonly Looper looper;
+            int read;
 
             public Arriving(HttpContent body, Looper looper)
             {
@@ -382,8 +385,17 @@ namespace CalneLor.Device
             {
                 var arrived = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
                 new Handler(looper).Post(() => arrived.SetResult(true));
-                await Task.WhenAny(arrived.Task, Task.Delay(1000));
-                await body.CopyToAsync(stream);
+                try
+                {
+                    await Task.WhenAny(arrived.Task, Task.Delay(1000));
+                    await body.CopyToAsync(stream);
+                }
+                finally { Read(); }
+            }
+
+            void Read()
+            {
+                if (Interlocked.Exchange(ref read, 1) == 0) Interlocked.Decrement(ref requests);
             }
 
             protected override bool TryComputeLength(out long length)
@@ -394,7 +406,7 @@ namespace CalneLor.Device
 
             protected override void Dispose(bool disposing)
             {
-                if (disposing) body.Dispose();
+                if (disposing) { Read(); body.Dispose(); }
                 base.Dispose(disposing);
             }
         }
